@@ -1,0 +1,10 @@
+namespace G.DeskCommon.CardReader.Protocol
+{
+    public static class CardReaderType
+    {
+        /// <summary>
+        /// PCSC识别
+        /// </summary>
+        public static readonly string PCSC = "pc/sc";
+    }
+}
