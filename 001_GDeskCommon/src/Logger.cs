@@ -278,7 +278,6 @@ namespace G.DeskCommon
                 {
                     SQLiteConnection.CreateFile(str);
                 }
-                else
                 {
                     DataSet dataSet = DbHelperSQLite.Query("select count(*) from sqlite_master where type='table' and name='app_log';");
                     if (Convert.ToInt32(dataSet.Tables[0].Rows[0][0]) == 0)

@@ -74,7 +74,7 @@ namespace G.DeskCore
         private void LoadBrowser()
         {
             var url = "about:blank";
-            if (AppTerminal.CurrentType == AppTerminalType.Unknown)
+            if (AppTerminal.CurrentType == AppTerminalType.Test)
             {
                 // The isOnline, onlinePage and offlinePage keys must exist in app.config, or
                 // ToString throws. Only the exact text "true" selects the online page.
@@ -90,7 +90,7 @@ namespace G.DeskCore
                     url = ConfigurationManager.AppSettings["offlinePage"].ToString().Replace("{path}",exePath);
                 }
                
-                // No boot page runs for an Unknown terminal, so the splash is hidden at once.
+                // No boot page runs for a Test terminal, so the splash is hidden at once.
                 pbStartup.Visible = false;
                 pnStartup.Visible = false;
             }
@@ -167,7 +167,7 @@ namespace G.DeskCore
                     if ((int)m.WParam == (int)Win32.Win32API.SC_CLOSE)
                     {
                         CefProcessMessage message = CefProcessMessage.Create("OnExitApp");
-                        cefWebBrowser.WebBrowser.CefBrowser.SendProcessMessage(CefProcessId.Browser, message);
+                        cefWebBrowser.WebBrowser.CefBrowser.SendProcessMessage(CefProcessId.Renderer, message);
                     }
                     else
                         base.DefWndProc(ref m);
@@ -234,7 +234,7 @@ namespace G.DeskCore
                 this.BeginInvoke(new MethodInvoker(() =>
                 {
                     // The version string replaces the "0" flag, and LoadBrowser treats any value
-                    // other than "0" as set up. An Unknown terminal changes no flag, but the file
+                    // other than "0" as set up. A Test terminal changes no flag, but the file
                     // is still rewritten.
                     string ver = e.Args.GetValue("version").Value<string>();
                     SetupXml xml = new SetupXml();
@@ -325,6 +325,7 @@ namespace G.DeskCore
         private void ShellForm_Load(object sender, EventArgs e)
         {
 
+            this.Text = this._title;
             // Missing icon or image files are swallowed, so the form still opens with the designer
             // defaults.
             try
@@ -347,8 +348,6 @@ namespace G.DeskCore
                     this.pbStartup.Image = Image.FromFile(Application.StartupPath + "\\Image\\menpuji-clerk-150.png");
                     this.pnStartup.BackColor = Color.FromArgb(47, 79, 79);
                 }
-                this.Text = this._title;
-
             }
             catch { }
 
@@ -390,7 +389,7 @@ namespace G.DeskCore
             {
                 this._title = clerkTitle;
             }
-            else if (AppTerminal.CurrentType == AppTerminalType.Unknown)
+            else if (AppTerminal.CurrentType == AppTerminalType.Test)
             {
                 this._title = otherTitle;
             }

@@ -88,7 +88,7 @@ namespace G.DeskCommon.Printer
             }
         }
         /// <summary>
-        /// Returns a PrinterStatusCode. The instruction-set checks return 1 for ready, and any
+        /// Returns a PrinterStatusCode. The instruction-set checks return Success (0) for ready, and any
         /// other value is passed straight back to the caller.
         /// </summary>
         public static int Print(string address, bool authenticated, string pin, byte[] printContent, string instructionSetName)
@@ -125,15 +125,15 @@ namespace G.DeskCommon.Printer
                     ns.WriteTimeout = CommonClass.PrintTimeOut;
                     ns.ReadTimeout = CommonClass.PrintTimeOut;
                     int readResult = instructionSet.CheckForBT(ns);
-                    if (readResult != 1)
+                    if (readResult != PrinterStatusCode.Success)
                     {
                         return readResult;
                     }
-                    // Content is written only after the pre-check returns 1. The post-check result
+                    // Content is written only after the pre-check returns Success. The post-check result
                     // then decides the outcome.
                     ns.Write(printContent, 0, printContent.Length);
                     readResult = instructionSet.CheckAfterForBT(ns);
-                    if (readResult != 1)
+                    if (readResult != PrinterStatusCode.Success)
                     {
                         return readResult;
                     }

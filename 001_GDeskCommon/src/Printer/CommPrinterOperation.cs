@@ -79,10 +79,10 @@ namespace G.DeskCommon.Printer
                 {
                     try
                     {
-                        // Writes only when the pre-check returns 1. Otherwise the check's code is
+                        // Writes only when the pre-check returns Success. Otherwise the check's code is
                         // returned.
                         int readResult = instructionSet.CheckForCom(comm);
-                        if (readResult != 1)
+                        if (readResult != PrinterStatusCode.Success)
                         {
                             return readResult;
                         }

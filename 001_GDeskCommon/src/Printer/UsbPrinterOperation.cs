@@ -28,7 +28,7 @@ namespace G.DeskCommon.Printer
             }
             // Every exit after this point closes the handle before returning.
             int readResult = instructionSet.CheckForUSB(hPrinterFile);
-            if (readResult != 1)
+            if (readResult != PrinterStatusCode.Success)
             {
                 Kernel32Api.CloseHandle(hPrinterFile);
                 return readResult;

@@ -68,7 +68,7 @@ namespace G.DeskCommon.Printer
             }
         }
         /// <summary>
-        /// Writes only when the pre-check returns 1. The result is the post-print check, and any
+        /// Writes only when the pre-check returns Success. The result is the post-print check, and any
         /// exception gives ReadOrWriteFaild.
         /// </summary>
         public static int Print(string ip, int port, byte[] printContent, string instructionSetName)
@@ -93,7 +93,7 @@ namespace G.DeskCommon.Printer
                     ns.WriteTimeout = CommonClass.PrintTimeOut;
                     ns.ReadTimeout = CommonClass.PrintTimeOut;
                     int readResult = instructionSet.CheckForWifi(ns);
-                    if (readResult != 1)
+                    if (readResult != PrinterStatusCode.Success)
                     {
                         return readResult;
                     }

@@ -24,7 +24,7 @@ namespace G.DeskCommon.Printer
             try
             {
                 int readResult = instructionSet.CheckForWindows(printerName);
-                if (readResult != 1)
+                if (readResult != PrinterStatusCode.Success)
                 {
                     return readResult;
                 }

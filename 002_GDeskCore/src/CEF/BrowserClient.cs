@@ -2,6 +2,7 @@ using System;
 using System.Text;
 
 using Xilium.CefGlue;
+using CommonUtils;
 using G.DeskCore.Common;
 using System.Windows.Forms;
 
@@ -71,7 +72,7 @@ namespace G.DeskCore.CEF
         private IntPtr hIMC = IntPtr.Zero;
         protected override bool OnProcessMessageReceived(CefBrowser browser, CefProcessId sourceProcess, CefProcessMessage message)
         {
-            if (message.Name == "MainForm")
+            if (message.Name == "MainForm" || message.Name == "ADS")
             {
                 //接收render发送过来的消息，传给主页窗体处理
                 var jsonParam = message.Arguments.GetString(1);

@@ -30,7 +30,7 @@ namespace G.DeskCore.CEF
                 {
                     fileName = "/" + fileName;
                 }
-                string cacheRoot = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "local-cache") + "\\";
+                string cacheRoot = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "local-cache\\");
                 string path = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "local-cache"+ fileName.Replace("/","\\"));
                 // The path must stay under local-cache, and both the file and its .mime file must
                 // exist; otherwise the response is a 404.

@@ -56,7 +56,10 @@ namespace G.DeskCommon.Printer.InstructionSet
 
                     if (!bRet)
                     {
+                        // The failing call only ends the enumeration; any device found before it
+                        // makes the result true.
                         bLastDevice = true;
+                        bRet = i > 0;
                     }
                     else
                     {
@@ -102,8 +105,6 @@ namespace G.DeskCommon.Printer.InstructionSet
                         var deviceDetail = Marshal.PtrToStringAuto(new IntPtr(detailDataBuffer.ToInt64() + 4));
                         var tempinfo = CommonClass.GetDevicePnPEntity(CurrentDevicePath);
                         printerDevice[i] = new PrinterDeviceModel(deviceDetail, CommonClass.GetDevicePnPEntity(ParentDevicePath), CommonClass.GetDevicePnPEntity(CurrentDevicePath), CommonClass.GetDevicePnPEntity(ChildDevicePath));
-                        // Set because the last successful pass decides the return value. The
-                        // failing call that ends the loop has already set bRet to false.
                         bRet = true;
                     }
                     ++i;
