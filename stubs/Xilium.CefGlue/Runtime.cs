@@ -86,6 +86,10 @@ namespace Xilium.CefGlue
         public static void Initialize(CefMainArgs args, CefSettings settings, CefApp application, IntPtr windowsSandboxInfo)
         {
             Extensions.Clear();
+            if (!string.IsNullOrEmpty(settings.CachePath))
+            {
+                System.IO.Directory.CreateDirectory(settings.CachePath);
+            }
             application.OnBeforeCommandLineProcessing(string.Empty, new CefCommandLine());
             RenderHandler = application.GetRenderProcessHandler();
             if (RenderHandler != null)
