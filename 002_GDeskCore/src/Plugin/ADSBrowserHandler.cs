@@ -42,16 +42,7 @@ namespace G.DeskCore.Plugin
             {
                 return;
             }
-            var context = _generatePrintCodeCallback.CallbackContext;
-            context.Enter();
-            try
-            {
-                _generatePrintCodeCallback.CallbackFunction.ExecuteFunction(null, new[] { CefV8ValueConvert.SerializeJson(json) });
-            }
-            finally
-            {
-                context.Exit();
-            }
+            AsyncCall.Call(_generatePrintCodeCallback, () => new[] { CefV8ValueConvert.SerializeJson(json) });
         }
     }
 }

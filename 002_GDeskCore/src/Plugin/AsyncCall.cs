@@ -112,14 +112,22 @@ namespace G.DeskCore.Plugin
 
         protected override void Execute()
         {
-            _callback.CallbackContext.Enter();
+            Call(_callback, () => new[] { CefV8ValueConvert.SerializeObject(_result) });
+        }
+
+        /// <summary>
+        /// Calls a saved page function inside its own context; args are built in that context.
+        /// </summary>
+        public static void Call(CefAsyncFunctionModel handler, Func<CefV8Value[]> args)
+        {
+            handler.CallbackContext.Enter();
             try
             {
-                _callback.CallbackFunction.ExecuteFunction(null, new[] { CefV8ValueConvert.SerializeObject(_result) });
+                handler.CallbackFunction.ExecuteFunction(null, args());
             }
             finally
             {
-                _callback.CallbackContext.Exit();
+                handler.CallbackContext.Exit();
             }
         }
     }

@@ -317,7 +317,7 @@ namespace G.DeskCore.Plugin
                 MessageProgress.SendMainForm(browser, "exit");
                 return;
             }
-            Call(_exitAppEvent, () => new CefV8Value[0]);
+            AsyncCall.Call(_exitAppEvent, () => new CefV8Value[0]);
         }
 
         /// <summary>
@@ -330,7 +330,7 @@ namespace G.DeskCore.Plugin
             {
                 return;
             }
-            Call(_screenMessage, () =>
+            AsyncCall.Call(_screenMessage, () =>
             {
                 try
                 {
@@ -346,19 +346,6 @@ namespace G.DeskCore.Plugin
         public void UnRegistExitAppExent()
         {
             _exitAppEvent = null;
-        }
-
-        private static void Call(CefAsyncFunctionModel handler, Func<CefV8Value[]> args)
-        {
-            handler.CallbackContext.Enter();
-            try
-            {
-                handler.CallbackFunction.ExecuteFunction(null, args());
-            }
-            finally
-            {
-                handler.CallbackContext.Exit();
-            }
         }
     }
 }
