@@ -229,7 +229,8 @@ namespace GDeskCore.Tests
 
                 File.WriteAllText("mwinupdater.exe", "broken");
                 AppTerminal.CheckUpdate();
-                Support.Pump(() => File.ReadAllText("mwinupdater.exe") == "v2");
+                // A read that meets the restore's copy in progress (Mono holds the file unshared) is "not yet".
+                Support.Pump(() => { try { return File.ReadAllText("mwinupdater.exe") == "v2"; } catch (IOException) { return false; } });
                 Assert.False(Directory.Exists("TempFolder"));
             }
             finally
