@@ -33,6 +33,13 @@ namespace G.DeskCommon
         /// </summary>
         private static string _uploadLogUrl;
 
+        /// <summary>
+        /// Rows of each table in the last body buildingData built; ClearDBLog deletes just these.
+        /// </summary>
+        private static int _appLogCount;
+
+        private static int _webviewLogCount;
+
         static Logger()
         {
             Logger.Current = LogManager.GetLogger("App.Logging");
@@ -121,9 +128,11 @@ namespace G.DeskCommon
             try
             {
                 // Oldest first, at most 200 per table, so one request carries up to 400 entries.
-                // ClearDBLog must use the same order and limit.
-                DataSet dataSet = DbHelperSQLite.Query("select * from app_log order by date asc limit 200");
-                DataSet dataSet1 = DbHelperSQLite.Query("select * from webview_log order by date asc limit 200");
+                // ClearDBLog must use the same order, and the counts kept here as its limits.
+                DataSet dataSet = DbHelperSQLite.Query("select * from app_log order by date asc, rowid asc limit 200");
+                DataSet dataSet1 = DbHelperSQLite.Query("select * from webview_log order by date asc, rowid asc limit 200");
+                Logger._appLogCount = dataSet.Tables[0].Rows.Count;
+                Logger._webviewLogCount = dataSet1.Tables[0].Rows.Count;
                 if (dataSet.Tables[0].Rows.Count != 0 || dataSet1.Tables[0].Rows.Count != 0)
                 {
                     UploadDeviceInfoModel uploadDeviceInfoModel = new UploadDeviceInfoModel()
@@ -248,16 +257,16 @@ namespace G.DeskCommon
         }
 
         /// <summary>
-        /// Deletes the oldest 200 per table by the same ordering as buildingData, then runs VACUUM
-        /// to shrink the file. Errors are swallowed so the loop keeps running. Rows that stay
-        /// behind are sent again.
+        /// Deletes the rows buildingData sent, by its ordering and counts, so rows that share a date
+        /// with them or came in since stay; then runs VACUUM to shrink the file. Errors are
+        /// swallowed so the loop keeps running. Rows that stay behind are sent again.
         /// </summary>
         private static void ClearDBLog()
         {
             try
             {
-                DbHelperSQLite.ExecuteSql("DELETE FROM app_log WHERE date IN (SELECT date FROM app_log ORDER BY date ASC LIMIT 200)");
-                DbHelperSQLite.ExecuteSql("DELETE FROM webview_log WHERE date IN (SELECT date FROM webview_log ORDER BY date ASC LIMIT 200)");
+                DbHelperSQLite.ExecuteSql("DELETE FROM app_log WHERE rowid IN (SELECT rowid FROM app_log ORDER BY date ASC, rowid ASC LIMIT @count)", new SQLiteParameter("@count", Logger._appLogCount));
+                DbHelperSQLite.ExecuteSql("DELETE FROM webview_log WHERE rowid IN (SELECT rowid FROM webview_log ORDER BY date ASC, rowid ASC LIMIT @count)", new SQLiteParameter("@count", Logger._webviewLogCount));
                 DbHelperSQLite.ExecuteSql("VACUUM");
             }
             catch

@@ -80,12 +80,12 @@ namespace G.DeskCore
                     // Takes everything after the first "--startup-url=". For example,
                     // "--startup-url=x/pos" gives "x/pos".
                     StartUrl = cmd.Substring(cmd.IndexOf("--startup-url=") + "--startup-url=".Length, cmd.Length - cmd.IndexOf("--startup-url=") - "--startup-url=".Length);
-                    if (StartUrl.IndexOf("pos") > 1)
+                    if (StartUrl.IndexOf("pos") > -1)
                     {
                         CurrentType = AppTerminalType.Pos;
                         StartUrl = prBaseUrl + "/pos/index.html";
                     }
-                    else if (StartUrl.IndexOf("office") > 1)
+                    else if (StartUrl.IndexOf("office") > -1)
                     {
                         CurrentType = AppTerminalType.Office;
                         StartUrl = prBaseUrl + "/office/index.html";
@@ -133,7 +133,8 @@ namespace G.DeskCore
             }
             if (!string.IsNullOrEmpty(StartUrl))
             {
-                RootUrl = StartUrl.Substring(0, StartUrl.LastIndexOf("/"));
+                // A start URL with no '/' has no folder, so RootUrl is empty.
+                RootUrl = StartUrl.Substring(0, Math.Max(StartUrl.LastIndexOf("/"), 0));
                 // IsLocal is only ever set to true here and never reset, so repeated calls cannot
                 // clear it.
                 if (RootUrl.IndexOf("/local/") > -1)

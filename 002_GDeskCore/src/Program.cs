@@ -18,6 +18,7 @@ namespace G.DeskCore
         private const string POS_MUTEX_GUID = "10D07B35-2CC0-4BB6-B9BF-FB4E80F615C6";
         private const string OFFICE_MUTEX_GUID = "4DAD9399-5B8A-483D-A946-2F27C19E1E0E";
         private const string TEST_MUTEX_GUID = "218D8F88-48EE-4090-A1B9-1F8411CDF1BD";
+        private const string CLERK_MUTEX_GUID = "8C59787F-8FBC-4EF3-812E-EF4A7BB64F7F";
 
         [STAThread]
         private static int Main(string[] args)        
@@ -32,9 +33,10 @@ namespace G.DeskCore
             {
                 AppTerminal.Check();
 
+                // Every CEF subprocess (renderer, gpu-process, utility, plugin...) carries --type=
+                // and skips the browser process's checks.
                 var arg = string.Join(" ", args);
-                if (arg.IndexOf("--type=gpu-process") == -1 &&
-                    arg.IndexOf("--type=renderer") == -1)
+                if (arg.IndexOf("--type=") == -1)
                 {
                     if (!AppTerminal.EnvironmentalDetection())
                     {
@@ -44,8 +46,8 @@ namespace G.DeskCore
                     }
 
                     bool bnew;
-                    // The default is the Test mutex, so a type matching none of the branches below
-                    // shares the Test instance and leaves the window text empty.
+                    // Each terminal type has its own mutex and window text; the Test mutex is the
+                    // default.
                     string guid = TEST_MUTEX_GUID;
                     string maxFormText = string.Empty;
                     IAppTerminalResource lang = AppTerminalLang.GetDisplayResource();
@@ -58,6 +60,11 @@ namespace G.DeskCore
                     {
                         guid = OFFICE_MUTEX_GUID;
                         maxFormText = lang.mOffice;
+                    }
+                    else if (AppTerminal.CurrentType == AppTerminalType.Clerk)
+                    {
+                        guid = CLERK_MUTEX_GUID;
+                        maxFormText = lang.mClerk;
                     }
                     else if (AppTerminal.CurrentType == AppTerminalType.Test)
                     {

@@ -27,6 +27,7 @@ namespace InTheHand.Net.Sockets
     public class BluetoothClient : IDisposable
     {
         private TcpClient _tcp;
+        private bool _closed;
 
         public bool Connected => _tcp != null && _tcp.Connected;
 
@@ -39,6 +40,7 @@ namespace InTheHand.Net.Sockets
 
         public void Connect(BluetoothEndPoint remoteEP)
         {
+            CheckNotClosed();
             RadioDevice device = Radio.Find(remoteEP.Address);
             if (device == null)
             {
@@ -51,6 +53,7 @@ namespace InTheHand.Net.Sockets
 
         public IAsyncResult BeginConnect(BluetoothEndPoint remoteEP, AsyncCallback requestCallback, object state)
         {
+            CheckNotClosed();
             Task task = Task.Factory.StartNew(s => Connect(remoteEP), state, TaskCreationOptions.LongRunning);
             if (requestCallback != null)
             {
@@ -69,9 +72,21 @@ namespace InTheHand.Net.Sockets
             return _tcp.GetStream();
         }
 
+        /// <summary>
+        /// Closes the client for good: like the radio's socket, it cannot connect again.
+        /// </summary>
         public void Close()
         {
+            _closed = true;
             _tcp?.Close();
+        }
+
+        private void CheckNotClosed()
+        {
+            if (_closed)
+            {
+                throw new ObjectDisposedException(nameof(BluetoothClient));
+            }
         }
 
         public void Dispose()

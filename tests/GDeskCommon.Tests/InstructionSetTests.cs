@@ -44,9 +44,10 @@ namespace GDeskCommon.Tests
             Assert.Equal(4, new PrinterRollPaperSensorStatusModel(0x0C).PagerNearEndSensor);
             Assert.Equal(0, new PrinterRollPaperSensorStatusModel(0x0C).PagerEndSensor);
 
-            Assert.Equal(PrinterStatusCode.Success, TSCPrinterStatusModel.GetStatus(0x41));
+            Assert.Equal(PrinterStatusCode.CoverIsOpen, TSCPrinterStatusModel.GetStatus(0x01));
             Assert.Equal(PrinterStatusCode.CoverIsOpen, TSCPrinterStatusModel.GetStatus(0x40));
-            Assert.Equal(PrinterStatusCode.UnknownError, TSCPrinterStatusModel.GetStatus(0x00));
+            // PPLE decodes a zero byte, the normal state, for its USB check.
+            Assert.Equal(PrinterStatusCode.Success, new Label_PPLE("label/pple").CheckForUSB(IntPtr.Zero));
         }
 
         [Fact]

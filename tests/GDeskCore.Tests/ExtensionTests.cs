@@ -93,7 +93,7 @@ namespace GDeskCore.Tests
             var page = Page();
             Assert.Equal(ScaleStatusCode.ConnectFaild, Support.Code(Support.Await(page, "device.getWeight", "COM99", 9600)));
             Assert.Equal(PrinterStatusCode.ConnectFaild, Support.Code(Support.Await(page, "device.checkDisplay", "COM99", 9600)));
-            Assert.Equal(PrinterStatusCode.ReadOrWriteFaild, Support.Code(Support.Await(page, "device.printCom", "COM99", 9600, Receipt64, "pos/esc")));
+            Assert.Equal(PrinterStatusCode.ConnectFaild, Support.Code(Support.Await(page, "device.printCom", "COM99", 9600, Receipt64, "pos/esc")));
         }
 
         [Fact]

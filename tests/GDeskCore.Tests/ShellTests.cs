@@ -35,6 +35,8 @@ namespace GDeskCore.Tests
                 var page = Page(form);
                 Assert.Equal("http://localhost:8080/local/pos/boots/boots.html", page.GetMainFrame().Url);
                 Assert.Equal(File.ReadAllText("local/boots/boots.html"), Source(page));
+                page.GetMainFrame().LoadUrl("http://localhost:8080/local/pos/boots/boots.html?v=2");
+                Assert.Equal(File.ReadAllText("local/boots/boots.html"), Source(page));
                 Assert.Equal(AppTerminalLang.GetDisplayResource().mPos, form.Text);
                 Application.DoEvents();
                 Assert.False(form.Controls["pnStartup"].Visible);

@@ -3,8 +3,9 @@ using System.Collections;
 namespace G.DeskCommon.Model
 {
     /// <summary>
-    /// Bits are checked from 0 upward and the first set bit decides the result. Bit 0 therefore
-    /// wins even when other bits are set, and a zero byte gives UnknownError.
+    /// Bits are checked from 0 upward and the first set bit decides the result. Bit 0 (head
+    /// open) therefore wins even when other bits are set; a zero byte is the normal state and
+    /// gives Success.
     /// </summary>
     public class TSCPrinterStatusModel
     {
@@ -13,10 +14,15 @@ namespace G.DeskCommon.Model
             BitArray b = new BitArray(new byte[] { status });
             if (b.Get(0) == true)
             {
-                return PrinterStatusCode.Success;
+                return PrinterStatusCode.CoverIsOpen;
             }
 
-            if (b.Get(1) == true || b.Get(2) == true)
+            if (b.Get(1) == true)
+            {
+                return PrinterStatusCode.PaperJam;
+            }
+
+            if (b.Get(2) == true)
             {
                 return PrinterStatusCode.NoPaper;
             }
@@ -41,7 +47,7 @@ namespace G.DeskCommon.Model
                 return PrinterStatusCode.CoverIsOpen;
             }
 
-            return PrinterStatusCode.UnknownError;
+            return status == 0x00 ? PrinterStatusCode.Success : PrinterStatusCode.UnknownError;
         }
     }
 }

@@ -58,7 +58,7 @@ namespace G.DeskCommon.Model
             DisplayType = ((Nullable<UInt16>)obj["DisplayType"]);
             ErrorCleared = ((Nullable<bool>)obj["ErrorCleared"]);
             ErrorDescription = ((string)obj["ErrorDescription"]);
-            InstallDate = ((Nullable<DateTime>)obj["InstallDate"]);
+            InstallDate = obj["InstallDate"] == null ? (Nullable<DateTime>)null : ManagementDateTimeConverter.ToDateTime((string)obj["InstallDate"]);
             IsLocked = ((Nullable<bool>)obj["IsLocked"]);
 
             LastErrorCode = ((Nullable<UInt32>)obj["LastErrorCode"]);

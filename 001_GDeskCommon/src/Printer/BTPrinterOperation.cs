@@ -23,6 +23,7 @@ namespace G.DeskCommon.Printer
             IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
             BluetoothClient cli = new BluetoothClient();
             BluetoothDeviceInfo[] devices = cli.DiscoverDevices();
+            cli.Close();
             if (devices == null)
             {
                 return;
@@ -45,14 +46,17 @@ namespace G.DeskCommon.Printer
                         // Sends the PIN shown here when the device reports Authenticated.
                         BluetoothSecurity.PairRequest(address, "0000");
                     }
-                    // Waits at most PrintTimeOut ms for the connection. One client is reused for
-                    // every device in the loop.
+                    // Waits at most PrintTimeOut ms for the connection. A closed client cannot
+                    // connect again, so each device gets its own, closed on every path.
+                    cli = new BluetoothClient();
                     if (!cli.BeginConnect(ep, null, null).AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
                     {
+                        cli.Close();
                         return;
                     }
                     if (!cli.Connected)
                     {
+                        cli.Close();
                         return;
                     }
                     NetworkStream ns = null;
@@ -79,10 +83,7 @@ namespace G.DeskCommon.Printer
                     }
                     finally
                     {
-                        if (cli.Connected)
-                        {
-                            cli.Close();
-                        }
+                        cli.Close();
                     }
                 }
             }
@@ -108,10 +109,12 @@ namespace G.DeskCommon.Printer
             var ar = cli.BeginConnect(ep, null, null);
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
             {
+                cli.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             if (!cli.Connected)
             {
+                cli.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
@@ -194,6 +197,7 @@ namespace G.DeskCommon.Printer
             catch(Exception ex)
             {
                 Logger.Current.Error(ex);
+                cli.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
@@ -225,10 +229,7 @@ namespace G.DeskCommon.Printer
                 {
                     ns.Close();
                 }
-                if (cli.Connected)
-                {
-                    cli.Close();
-                }
+                cli.Close();
             }
         }
     }

@@ -63,7 +63,8 @@ namespace G.DeskCommon.Printer
         }
         /// <summary>
         /// The shared port must be closed on entry, because setting PortName or calling Open on an
-        /// open port throws. Here that throw is reported as ReadOrWriteFaild.
+        /// open port throws. A port that cannot be set up or opened is logged and reported as
+        /// ConnectFaild.
         /// </summary>
         public static int Print(string portName, int baudRate, byte[] content, string instructionSetName)
         {
@@ -97,9 +98,10 @@ namespace G.DeskCommon.Printer
                 }
                 return PrinterStatusCode.ConnectFaild;
             }
-            catch
+            catch (Exception ex)
             {
-                return PrinterStatusCode.ReadOrWriteFaild;
+                Logger.Current.Error(ex);
+                return PrinterStatusCode.ConnectFaild;
             }
             finally
             {
@@ -137,9 +139,10 @@ namespace G.DeskCommon.Printer
                 }
                 return PrinterStatusCode.ConnectFaild;
             }
-            catch
+            catch (Exception ex)
             {
-                return PrinterStatusCode.ReadOrWriteFaild;
+                Logger.Current.Error(ex);
+                return PrinterStatusCode.ConnectFaild;
             }
             finally
             {

@@ -6,7 +6,8 @@ using System.Net.Sockets;
 namespace G.DeskCommon.Printer
 {
     /// <summary>
-    /// Network printers over TCP. Each call opens its own connection and tears it down in finally.
+    /// Network printers over TCP. Each call opens its own connection and tears it down in finally,
+    /// or at once when the connect fails.
     /// </summary>
     public static class WifiPrinterOperation
     {
@@ -24,10 +25,12 @@ namespace G.DeskCommon.Printer
             var ar = ipClient.BeginConnect(ip, port, null, null);
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
             {
+                ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             if (!ipClient.Connected)
             {
+                ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
@@ -78,10 +81,12 @@ namespace G.DeskCommon.Printer
             var ar = ipClient.BeginConnect(ip, port, null, null);
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
             {
+                ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             if (!ipClient.Connected)
             {
+                ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
@@ -133,10 +138,12 @@ namespace G.DeskCommon.Printer
             var ar = ipClient.BeginConnect(ip, port, null, null);
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
             {
+                ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             if (!ipClient.Connected)
             {
+                ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
             IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);

@@ -15,7 +15,7 @@ namespace G.DeskCommon.Printer
         }
         /// <summary>
         /// Checks status, sends the raw bytes through the Windows spooler, then returns the
-        /// post-print check.
+        /// post-print check; a failed send returns its own code.
         /// </summary>
         public static int Print(string printerName, byte[] printContent, string instructionSetName)
         {
@@ -33,6 +33,10 @@ namespace G.DeskCommon.Printer
                 unmanagedPointer = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(printContent.Length);
                 System.Runtime.InteropServices.Marshal.Copy(printContent, 0, unmanagedPointer, printContent.Length);
                 readResult = RawPrinterHelper.SendBytesToPrinter(printerName, unmanagedPointer, printContent.Length);
+                if (readResult != PrinterStatusCode.Success)
+                {
+                    return readResult;
+                }
                 return instructionSet.CheckAfterForWindows(printerName);
             }
             catch (Exception ex)

@@ -34,10 +34,9 @@ namespace G.DeskCommon.Scale
                 int Length = comm.BytesToRead;
                 byte[] inBuffer = new byte[Length];
                 comm.Read(inBuffer, 0, Length);
-                // Splits on CR and on LF separately and keeps only the last piece. For example,
-                // "120\r\n125" stores "125", and a buffer ending in a newline stores an empty
-                // string.
-                string[] input = Encoding.ASCII.GetString(inBuffer).Split(Environment.NewLine.ToCharArray());
+                // Splits on CR and on LF separately, drops empty pieces and keeps only the last
+                // one. For example, "120\r\n125" stores "125", and "120\r\n" stores "120".
+                string[] input = Encoding.ASCII.GetString(inBuffer).Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 lock (current_sync)
                 {
                     CurrentWeight = input[input.Length - 1];

@@ -36,7 +36,7 @@ namespace SystemDevices
         /// <summary>
         /// Offset of the name data from the start of this structure.
         /// </summary>
-        public long dbch_nameoffset;
+        public int dbch_nameoffset;
 
         public byte dbch_data;
 

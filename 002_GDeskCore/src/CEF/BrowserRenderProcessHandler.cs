@@ -138,7 +138,7 @@ namespace G.DeskCore.CEF
                             || node.FormControlElementType == "password")
                         {
                             //验证元素是否为只读元素
-                            if (node.HasAttribute("readonly") && node.GetAttribute("readonly") == "readonly")
+                            if (node.HasAttribute("readonly"))
                             {
                                 show = false;
                             }

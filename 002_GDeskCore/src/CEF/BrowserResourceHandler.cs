@@ -6,8 +6,8 @@ using Xilium.CefGlue;
 namespace G.DeskCore.CEF
 {
     /// <summary>
-    /// Serves a file from local\boots under the working directory; only the last URL segment is
-    /// used as the file name.
+    /// Serves a file from local\boots under the working directory; only the last URL segment, less
+    /// any query or fragment, is used as the file name.
     /// </summary>
     public class BrowserResourceHandler : CefResourceHandler
     {
@@ -23,8 +23,9 @@ namespace G.DeskCore.CEF
 
             try
             {
-                var lastIndex = request.Url.LastIndexOf("/");
-                string fileName = request.Url.Substring(lastIndex + 1, request.Url.Length - lastIndex - 1);
+                var url = request.Url.Split('?', '#')[0];
+                var lastIndex = url.LastIndexOf("/");
+                string fileName = url.Substring(lastIndex + 1, url.Length - lastIndex - 1);
                 string bootsRoot = Path.GetFullPath(Directory.GetCurrentDirectory() + "\\local\\boots\\");
                 string path = Path.GetFullPath(Directory.GetCurrentDirectory() +"\\local\\boots\\" + fileName);
                 // The resolved path has to stay inside the boots folder; otherwise the request is
@@ -35,10 +36,9 @@ namespace G.DeskCore.CEF
                     return true;
                 }
 
-                // Extension is taken from the last dot of the whole URL, so a query string with a
-                // dot can change the MIME type.
-                var extendIndex = request.Url.LastIndexOf(".");
-                fileExtend = request.Url.Substring(extendIndex + 1, request.Url.Length - extendIndex - 1);
+                // Extension is taken from the last dot of the URL without its query or fragment.
+                var extendIndex = url.LastIndexOf(".");
+                fileExtend = url.Substring(extendIndex + 1, url.Length - extendIndex - 1);
 
                 responseData = File.ReadAllBytes(path);
                 callback.Continue();

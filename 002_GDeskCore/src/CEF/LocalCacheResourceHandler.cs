@@ -22,9 +22,9 @@ namespace G.DeskCore.CEF
             try
             {
                 var lastIndex = request.Url.IndexOf("/local-cache");
-                // 12 is the length of "/local-cache"; the rest of the URL, query included, becomes
-                // the relative file name.
-                string fileName = request.Url.Substring(lastIndex + 12, request.Url.Length - lastIndex - 12);
+                // 12 is the length of "/local-cache"; the rest of the URL, less any query or
+                // fragment, becomes the relative file name, as the local-cache extension stores it.
+                string fileName = request.Url.Substring(lastIndex + 12, request.Url.Length - lastIndex - 12).Split('?', '#')[0];
                 // An empty rest would throw here, and the catch then cancels the request.
                 if (fileName[0]!='/')
                 {

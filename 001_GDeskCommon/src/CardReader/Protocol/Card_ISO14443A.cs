@@ -31,7 +31,8 @@ namespace G.DeskCommon.CardReader.Protocol
         public bool FindDevicesForPCSC(ref List<string> devices)
         {
             // Every failure path in this method returns true, leaving devices unchanged, so
-            // callers must inspect the list itself.
+            // callers must inspect the list itself. The context is released on every path after
+            // Init.
             if (!Init())
             {
                 return true;
@@ -41,6 +42,7 @@ namespace G.DeskCommon.CardReader.Protocol
             retCode = WinscardApi.SCardListReaders(hContext, null, null, ref bufferLength);
             if ((retCode != WinscardApi.SCARD_S_SUCCESS) || (bufferLength == 0))
             {
+                WinscardApi.SCardReleaseContext(hContext);
                 return true;
             }
 
@@ -48,6 +50,7 @@ namespace G.DeskCommon.CardReader.Protocol
             retCode = WinscardApi.SCardListReaders(hContext, null, result, ref bufferLength);
             if (retCode != WinscardApi.SCARD_S_SUCCESS)
             {
+                WinscardApi.SCardReleaseContext(hContext);
                 return true;
             }
             string toAdd = "";
@@ -67,6 +70,7 @@ namespace G.DeskCommon.CardReader.Protocol
                 toAdd = "";
                 index++;
             }
+            WinscardApi.SCardReleaseContext(hContext);
             return true;
         }
 
@@ -84,17 +88,19 @@ namespace G.DeskCommon.CardReader.Protocol
                 return CardReaderStatusCode.ConnectFaild;
             }
 
-            // On a connect or read failure the method returns before Disconnect, so handles are
-            // released only on success.
+            // A connect or read failure disconnects too, so the handles are released on every
+            // path after Init.
             int result = Connect(cardReaderPath);
             if (result != CardReaderStatusCode.Success)
             {
+                Disconnect();
                 return result;
             }
 
             result = ReadUid(ref uid);
             if (result != CardReaderStatusCode.Success)
             {
+                Disconnect();
                 return result;
             }
 
@@ -121,8 +127,13 @@ namespace G.DeskCommon.CardReader.Protocol
                 return CardReaderStatusCode.ReadOrWriteFaild;
             }
 
-            // The last two received bytes are the SW1 SW2 status word and are skipped. For
-            // example, 6 bytes received means a 4-byte UID such as "04A1B2C3".
+            // The last two received bytes are the SW1 SW2 status word: any word but 90 00 is a
+            // failure, and the word itself is skipped. For example, 6 bytes received means a
+            // 4-byte UID such as "04A1B2C3".
+            if (RecvLength < 2 || RecvBuffer[RecvLength - 2] != 0x90 || RecvBuffer[RecvLength - 1] != 0x00)
+            {
+                return CardReaderStatusCode.ReadOrWriteFaild;
+            }
             for (int i = 0; i <= RecvLength - 3; i++)
             {
                 uid += RecvBuffer[i].ToString("X2");
@@ -175,16 +186,16 @@ namespace G.DeskCommon.CardReader.Protocol
         /// </summary>        
         private void Disconnect()
         {
-            //关闭所有资源管理器句柄
-            if (hContext != 0)
-            {
-                // The context is released before the card is disconnected.
-                retCode = WinscardApi.SCardReleaseContext(hContext);
-            }
             //断开读卡器
             if (hCard != 0)
             {
+                // The card is disconnected while its context is still valid.
                 retCode = WinscardApi.SCardDisconnect(hCard, WinscardApi.SCARD_UNPOWER_CARD);
+            }
+            //关闭所有资源管理器句柄
+            if (hContext != 0)
+            {
+                retCode = WinscardApi.SCardReleaseContext(hContext);
             }
         }
 
@@ -201,7 +212,7 @@ namespace G.DeskCommon.CardReader.Protocol
         {
             WinscardApi.SCARD_IO_REQUEST IORequest;
 
-            IORequest.dwProtocol = Aprotocol;
+            IORequest.dwProtocol = Protocol;
             // 8 is the size of this structure: two 4-byte ints.
             IORequest.cbPciLength = 8;
 

@@ -20,11 +20,12 @@ namespace Maticsoft.DBUtility
             }
         }
 
-        public static int ExecuteSql(string SQLString)
+        public static int ExecuteSql(string SQLString, params SQLiteParameter[] cmdParms)
         {
             using (SQLiteConnection connection = new SQLiteConnection(connectionString))
             using (SQLiteCommand cmd = new SQLiteCommand(SQLString, connection))
             {
+                cmd.Parameters.AddRange(cmdParms);
                 connection.Open();
                 return cmd.ExecuteNonQuery();
             }

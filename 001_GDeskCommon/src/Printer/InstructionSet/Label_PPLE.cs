@@ -38,7 +38,7 @@ namespace G.DeskCommon.Printer.InstructionSet
         public override int CheckForUSB(IntPtr handle)
         {
             // The status byte is a constant zero rather than a reply from the printer, so this
-            // always maps to UnknownError, since bit 0 is clear and no other bit is set.
+            // always maps to Success, the normal state, as the TSC sets report without a query.
             return TSCPrinterStatusModel.GetStatus(new byte[] { 0x00 }[0]);
         }
         public override int CheckAfterForUSB(IntPtr handle)

@@ -21,8 +21,8 @@ namespace G.DeskCommon.Printer.InstructionSet
         private static readonly byte[] cmdPrinterStatus = { 0x7E, 0x48, 0x51, 0x45, 0x53, 0x0D, 0x0A };
         /// <summary>
         /// Writes the query, then polls for a reply up to three times with a 10 ms pause between
-        /// reads. Silence maps to Success, and any reply at all maps to UnknownError; the reply
-        /// bytes are not parsed.
+        /// reads. A reply maps to Success, and silence maps to UnknownError; the reply bytes are
+        /// not parsed.
         /// </summary>
         public override int CheckForUSB(IntPtr handle)
         {
@@ -40,7 +40,7 @@ namespace G.DeskCommon.Printer.InstructionSet
                 --nTimeoutCheck;
                 System.Threading.Thread.Sleep(10);
             }
-            if (nReadBytes == 0)
+            if (nReadBytes > 0)
             {
                 return PrinterStatusCode.Success;
             }
