@@ -16,7 +16,7 @@ namespace GDeskCore.Tests
         public void Start_EveryTerminalArgument_OpensAWindowThatStaysUp_PosWithItsAuxService()
         {
             var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            var folder = Path.GetFullPath(Path.Combine(bin.FullName, "../../../../../002_GDeskCore/bin", bin.Parent.Name, bin.Name));
+            var folder = Path.GetFullPath(Path.Combine(bin.FullName, "../../../../../GDeskCore/bin", bin.Parent.Name, bin.Name));
             var caches = new[] { "localhost_8080/Pos", "localhost_8080/Office", "localhost_8080/Clerk", "127.0.0.1_9/Test", "Test/Test", "Test/Test" };
             var arguments = new[] { "--app=mpos", "--app=moffice", "--app=mclerk", "--startup-url=http://127.0.0.1:9/shop.html", "--startup-url=shop.html", "" };
             for (int i = 0; i < arguments.Length; i++)
