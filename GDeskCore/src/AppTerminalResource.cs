@@ -13,7 +13,7 @@ namespace G.DeskCore
         public string mOffice { get { return "店铺管理"; } }
         public string mClerk { get { return "店员宝"; } }
         public string mTest { get { return "测试"; } }
-        public string broswser_title { get { return "门铺集极速浏览器"; } }
+        public string browser_title { get { return "门铺集极速浏览器"; } }
         public string dlForm_title { get { return "下载任务"; } }
         public string dlForm_url { get { return "网址:"; } }
         public string dlForm_local_path { get { return "下载到:"; } }
@@ -41,7 +41,7 @@ namespace G.DeskCore
         public string mOffice { get { return "店鋪管理"; } }
         public string mClerk { get { return "店員寶"; } }
         public string mTest { get { return "測試"; } }
-        public string broswser_title { get { return "門鋪集極速瀏覽器"; } }
+        public string browser_title { get { return "門鋪集極速瀏覽器"; } }
         public string dlForm_title { get { return "另存為"; } }
         public string dlForm_url { get { return "网址:"; } }
         public string dlForm_local_path { get { return "下载到:"; } }
@@ -66,7 +66,7 @@ namespace G.DeskCore
         public string mOffice { get { return "mOffice"; } }
         public string mClerk { get { return "mClerk"; } }
         public string mTest { get { return "mTest"; } }
-        public string broswser_title { get { return "selvobex speed broswer"; } }
+        public string browser_title { get { return "selvobex speed broswer"; } }
         public string dlForm_title { get { return "download task"; } }
         public string dlForm_url { get { return "website:"; } }
         public string dlForm_local_path { get { return "downloaded to:"; } }

@@ -22,7 +22,7 @@ namespace G.DeskCore
         string mOffice { get; }
         string mClerk { get; }
         string mTest { get; }
-        string broswser_title { get; }
+        string browser_title { get; }
         string dlForm_title { get; }
         string dlForm_url { get; }
         string dlForm_local_path { get; }

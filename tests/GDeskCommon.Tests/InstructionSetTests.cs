@@ -18,7 +18,7 @@ namespace GDeskCommon.Tests
         [InlineData("label/epl", typeof(POS_ESC))]
         public void Create_GivesTheClassForItsNameAndPosEscOtherwise(string name, Type expected)
         {
-            IInstructionSet set = InstractionSetFactory.Create(name);
+            IInstructionSet set = InstructionSetFactory.Create(name);
             Assert.IsType(expected, set);
             Assert.Equal(name, set.InstructionSetName);
         }

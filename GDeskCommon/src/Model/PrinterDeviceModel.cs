@@ -27,7 +27,7 @@ namespace G.DeskCommon.Model
         /// <summary>
         /// 父级节点信息
         /// </summary>
-        public Win32_PnPEntityModel ParentDeivceInfo { get; private set; }
+        public Win32_PnPEntityModel ParentDeviceInfo { get; private set; }
 
         /// <summary>
         /// 当前节点信息
@@ -37,7 +37,7 @@ namespace G.DeskCommon.Model
         /// <summary>
         /// 子节点信息
         /// </summary>
-        public Win32_PnPEntityModel ChildDeivceInfo { get; private set; }
+        public Win32_PnPEntityModel ChildDeviceInfo { get; private set; }
 
         /// <summary>
         /// VID
@@ -62,8 +62,8 @@ namespace G.DeskCommon.Model
                 VID = mat.Groups["vid"].Value;
                 PID = mat.Groups["pid"].Value;
             }
-            ChildDeivceInfo = childDeviceInfo;
-            ParentDeivceInfo = parentDeviceInfo;
+            ChildDeviceInfo = childDeviceInfo;
+            ParentDeviceInfo = parentDeviceInfo;
             CurrentDeviceInfo = currentDeviceInfo;
         }
     }

@@ -71,7 +71,7 @@ namespace G.DeskCommon.Model
         /// <summary>
         /// 打印机不支持站式打印ESC指令 ，请检查打印机型号
         /// </summary>
-        public static readonly int NotSuporrtStandPosESC = 301;
+        public static readonly int NotSupportStandPosESC = 301;
         /// <summary>
         /// 生成页面失败（未知异常）
         /// </summary>

@@ -20,7 +20,7 @@ namespace G.DeskCommon.Printer
         /// </summary>
         public static void FindDevices(ref List<BluetoothDeviceInfo> btPrinterDeviceList, ref List<string> manufacturerList, ref List<string> productNameList, string instructionSetName)
         {
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             BluetoothClient cli = new BluetoothClient();
             BluetoothDeviceInfo[] devices = cli.DiscoverDevices();
             cli.Close();
@@ -117,7 +117,7 @@ namespace G.DeskCommon.Printer
                 cli.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 // Pauses 300 ms after connecting before opening the stream.
@@ -200,7 +200,7 @@ namespace G.DeskCommon.Printer
                 cli.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 if (!cli.Connected)

@@ -25,7 +25,7 @@ namespace G.DeskCommon.Printer
         public static void FindDevices(ref List<string> commPortNameList, ref List<int> commPortBaudRateList, ref List<string> manufacturerList, ref List<string> productNameList, string instructionSetName)
         {
             string[] ports = System.IO.Ports.SerialPort.GetPortNames();
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             foreach (var item in ports)
             {
                 foreach (var baudRateItem in BaudRateList)
@@ -68,7 +68,7 @@ namespace G.DeskCommon.Printer
         /// </summary>
         public static int Print(string portName, int baudRate, byte[] content, string instructionSetName)
         {
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 comm.PortName = portName;
@@ -117,7 +117,7 @@ namespace G.DeskCommon.Printer
         /// </summary>
         public static int Check(string portName, int baudRate, string instructionSetName)
         {
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 comm.PortName = portName;

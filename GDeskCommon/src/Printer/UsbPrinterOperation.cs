@@ -8,7 +8,7 @@ namespace G.DeskCommon.Printer
     {
         public static bool FindDevices(ref PrinterDeviceModel[] printerDevice, ref int numberOfDevicesFound, string instructionSetName)
         {
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             return instructionSet.FindDevicesForUSB(ref printerDevice, ref numberOfDevicesFound);
         }
         /// <summary>
@@ -17,7 +17,7 @@ namespace G.DeskCommon.Printer
         /// </summary>
         public static int Print(string printerPath, byte[] printContent, string instructionSetName)
         {
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             IntPtr hPrinterFile = Kernel32Api.CreateFile(printerPath, Kernel32Api.GENERIC_WRITE | Kernel32Api.GENERIC_READ,
                     Kernel32Api.FILE_SHARE_READ | Kernel32Api.FILE_SHARE_WRITE, IntPtr.Zero, Kernel32Api.OPEN_EXISTING,
                     0, IntPtr.Zero);
@@ -47,7 +47,7 @@ namespace G.DeskCommon.Printer
         }
         public static int Check(string printerPath, string instructionSetName)
         {
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             IntPtr hPrinterFile = Kernel32Api.CreateFile(printerPath, Kernel32Api.GENERIC_WRITE | Kernel32Api.GENERIC_READ,
                     Kernel32Api.FILE_SHARE_READ | Kernel32Api.FILE_SHARE_WRITE, IntPtr.Zero, Kernel32Api.OPEN_EXISTING,
                     0, IntPtr.Zero);

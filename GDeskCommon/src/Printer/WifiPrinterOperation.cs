@@ -33,7 +33,7 @@ namespace G.DeskCommon.Printer
                 ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 ns = ipClient.GetStream();
@@ -89,7 +89,7 @@ namespace G.DeskCommon.Printer
                 ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 ns = ipClient.GetStream();
@@ -146,7 +146,7 @@ namespace G.DeskCommon.Printer
                 ipClient.Close();
                 return PrinterStatusCode.ConnectFaild;
             }
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 ns = ipClient.GetStream();

@@ -7,10 +7,10 @@ namespace G.DeskCommon.Printer
 {
     public static class WindowsPrinterOperation
     {
-        public static List<string> VitrualPrinterList = new List<string>() { "Microsoft Print To PDF", "Microsoft XPS Document Writer", "Microsoft Shared Fax Driver", "Send to Microsoft OneNote" };
+        public static List<string> VirtualPrinterList = new List<string>() { "Microsoft Print To PDF", "Microsoft XPS Document Writer", "Microsoft Shared Fax Driver", "Send to Microsoft OneNote" };
         public static void FindDevices(ref List<string> winPrinterList, ref List<string> productNameList, ref List<string> manufacturerList, string instructionSetName)
         {
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             instructionSet.FindDevicesForWindows(ref winPrinterList, ref productNameList, ref manufacturerList);
         }
         /// <summary>
@@ -20,7 +20,7 @@ namespace G.DeskCommon.Printer
         public static int Print(string printerName, byte[] printContent, string instructionSetName)
         {
             IntPtr unmanagedPointer = new IntPtr(0);
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 int readResult = instructionSet.CheckForWindows(printerName);
@@ -57,7 +57,7 @@ namespace G.DeskCommon.Printer
         /// </summary>
         public static int Check(string printerName, string instructionSetName)
         {
-            IInstructionSet instructionSet = InstractionSetFactory.Create(instructionSetName);
+            IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             return instructionSet.CheckForWindows(printerName);
         }
     }

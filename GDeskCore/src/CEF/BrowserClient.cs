@@ -25,7 +25,7 @@ namespace G.DeskCore.CEF
         private readonly CefLoadHandler _browserLoadHandler;
         private readonly CefLifeSpanHandler _lifeSpanHandler;
         private readonly CefDisplayHandler _displayHandler;
-        private readonly CefFocusHandler _foucsHandler;
+        private readonly CefFocusHandler _focusHandler;
         private readonly CefDownloadHandler _downloadHandler;
         public BrowserClient(Control.WebBrowser core)
         {
@@ -36,7 +36,7 @@ namespace G.DeskCore.CEF
             this._browserLoadHandler = new BrowserLoadHandler(core);
             this._lifeSpanHandler = new BrowserLifeSpanHandler(core);
             this._displayHandler = new BrowserDisplayHandler(core);
-            this._foucsHandler= new BrowserFocusHandler(core);
+            this._focusHandler= new BrowserFocusHandler(core);
             this._downloadHandler = new BrowserDownloadHandler(core);
         }
 
@@ -119,7 +119,7 @@ namespace G.DeskCore.CEF
 
         protected override CefFocusHandler GetFocusHandler()
         {
-            return this._foucsHandler;
+            return this._focusHandler;
         }
 
         protected override CefDownloadHandler GetDownloadHandler()

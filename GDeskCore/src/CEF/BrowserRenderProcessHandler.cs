@@ -17,7 +17,7 @@ namespace G.DeskCore.CEF
     {
         private TestBrowserHandler _testHandler;
         private DeviceBrowserHandler _deskHandler;
-        private CameraScannerBrowserHandler _canmeraHandler;
+        private CameraScannerBrowserHandler _cameraHandler;
         private ClipboardBrowserHandler _clipboardHandler;
         private ADSBrowserHandler _adsBrowserHandler;
         private LocalCacheBrowserHandler _localCacheHandler;
@@ -55,8 +55,8 @@ namespace G.DeskCore.CEF
             //register local calls extension: device,clipboard,camera scanner
             _deskHandler = new DeviceBrowserHandler();
             CefRuntime.RegisterExtension(_deskHandler.GetType().Name, _deskHandler.Javascript.Create(), _deskHandler);
-            _canmeraHandler = new CameraScannerBrowserHandler();
-            CefRuntime.RegisterExtension(_canmeraHandler.GetType().Name, _canmeraHandler.Javascript.Create(), _canmeraHandler);
+            _cameraHandler = new CameraScannerBrowserHandler();
+            CefRuntime.RegisterExtension(_cameraHandler.GetType().Name, _cameraHandler.Javascript.Create(), _cameraHandler);
             _clipboardHandler = new ClipboardBrowserHandler();
             CefRuntime.RegisterExtension(_clipboardHandler.GetType().Name, _clipboardHandler.Javascript.Create(), _clipboardHandler);
             _adsBrowserHandler = new ADSBrowserHandler();
@@ -227,7 +227,7 @@ namespace G.DeskCore.CEF
                 // 报表URL\数量\请求ID
                 CefFrame mainFrame = browser.GetMainFrame();
                 string reportUrl = message.Arguments.GetString(0);
-                string lableCount = message.Arguments.GetString(1);
+                string labelCount = message.Arguments.GetString(1);
                 string requestID = message.Arguments.GetString(2);
                 CefV8Value returnValue;
                 CefV8Exception exception;
@@ -246,9 +246,9 @@ namespace G.DeskCore.CEF
                 }
                 else
                 {
-                    // URL and id are JSON-encoded into string literals, but lableCount is pasted
+                    // URL and id are JSON-encoded into string literals, but labelCount is pasted
                     // into the script as it is, so it has to be a plain number.
-                    mainFrame.ExecuteJavaScript("generatePrintCode(" + JsonConvert.SerializeObject(reportUrl) + "," + lableCount + "," + JsonConvert.SerializeObject(requestID) + ")", null, 0);
+                    mainFrame.ExecuteJavaScript("generatePrintCode(" + JsonConvert.SerializeObject(reportUrl) + "," + labelCount + "," + JsonConvert.SerializeObject(requestID) + ")", null, 0);
                 }
             }
             else if (message.Name == "OnGeneratePrintCode")
@@ -261,7 +261,7 @@ namespace G.DeskCore.CEF
         protected override bool OnBeforeNavigation(CefBrowser browser, CefFrame frame, CefRequest request, CefNavigationType navigation_type, bool isRedirect)
         {
             //go with  window.location or like <a href=""> ,not click
-            _deskHandler.UnRegistExitAppExent();
+            _deskHandler.UnregisterExitAppEvent();
             return base.OnBeforeNavigation(browser, frame, request, navigation_type, isRedirect);
         }
     }

@@ -343,7 +343,7 @@ namespace G.DeskCore.Plugin
             });
         }
 
-        public void UnRegistExitAppExent()
+        public void UnregisterExitAppEvent()
         {
             _exitAppEvent = null;
         }

@@ -16,7 +16,7 @@ namespace G.DeskCommon.CardReader.Protocol
         public int dwProtocol = 0;
         public int cbPciLength = 0;
 
-        public string ProtocalName
+        public string ProtocolName
         {
             get
             {
@@ -175,7 +175,7 @@ namespace G.DeskCommon.CardReader.Protocol
                 {
                     return CardReaderStatusCode.CardConnectFailed;
                 }
-                return CardReaderStatusCode.CardConnectUnknonError; //其他不知道的状态统一不连接卡片错误
+                return CardReaderStatusCode.CardConnectUnknownError; //其他不知道的状态统一不连接卡片错误
             }
 
             return CardReaderStatusCode.Success;

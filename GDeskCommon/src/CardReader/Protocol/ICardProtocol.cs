@@ -4,7 +4,7 @@ namespace G.DeskCommon.CardReader.Protocol
 {
     public interface ICardProtocol
     {
-        string ProtocalName { get; }
+        string ProtocolName { get; }
 
         /// <summary>
         /// Found device names are added to the list passed in by the caller.

@@ -508,7 +508,7 @@ namespace G.DeskCommon.Printer.InstructionSet
         {
             foreach (string printer in PrinterSettings.InstalledPrinters)
             {
-                if (!WindowsPrinterOperation.VitrualPrinterList.Contains(printer))
+                if (!WindowsPrinterOperation.VirtualPrinterList.Contains(printer))
                 {
                     winPrinterList.Add(printer);
                     productNameList.Add(printer);

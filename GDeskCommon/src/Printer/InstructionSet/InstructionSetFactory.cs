@@ -3,7 +3,7 @@ namespace G.DeskCommon.Printer.InstructionSet
     /// <summary>
     /// Picks the command set implementation for a printer from its configured type name.
     /// </summary>
-    public class InstractionSetFactory
+    public class InstructionSetFactory
     {
         /// <summary>
         /// Names are compared with ordinal, case-sensitive equality. Any name that does not match,
