@@ -1,14 +1,14 @@
 namespace G.DeskCommon
 {
     /// <summary>
-    /// Zero is Unknow, so a default-initialised value reads as unknown.
+    /// Zero is Unknown, so a default-initialised value reads as unknown.
     /// </summary>
     public enum NetworkCardType
     {
         /// <summary>
         /// 未知网卡
         /// </summary>
-        Unknow = 0,
+        Unknown = 0,
 
         /// <summary>
         /// 物理网卡

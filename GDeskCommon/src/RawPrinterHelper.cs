@@ -40,14 +40,14 @@ namespace G.DeskCommon
         private static extern bool WritePrinter(IntPtr hPrinter, IntPtr bytes, int count, out int written);
 
         /// <summary>
-        /// Answers Success when every byte reached the queue, otherwise ReadOrWriteFaild.
+        /// Answers Success when every byte reached the queue, otherwise ReadOrWriteFailed.
         /// </summary>
         public static int SendBytesToPrinter(string printerName, IntPtr bytes, int count)
         {
             int written = 0;
             if (!OpenPrinter(printerName, out IntPtr hPrinter, IntPtr.Zero))
             {
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             if (StartDocPrinter(hPrinter, 1, new DOCINFO { pDocName = "RAW Document", pDataType = "RAW" }))
             {
@@ -59,7 +59,7 @@ namespace G.DeskCommon
                 EndDocPrinter(hPrinter);
             }
             ClosePrinter(hPrinter);
-            return written == count ? PrinterStatusCode.Success : PrinterStatusCode.ReadOrWriteFaild;
+            return written == count ? PrinterStatusCode.Success : PrinterStatusCode.ReadOrWriteFailed;
         }
 
         /// <summary>

@@ -264,7 +264,7 @@ namespace G.DeskCore
             {
                 // Low disk space only warns, and the user may choose to continue. Answering No
                 // aborts the start-up.
-                if (MessageBox.Show(res.ed_dist_space_not_enough, res.tooltip_warning, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
+                if (MessageBox.Show(res.ed_disk_space_not_enough, res.tooltip_warning, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
                 {
                     return false;
                 }

@@ -27,7 +27,7 @@ namespace G.DeskCore
         /// <summary>
         /// The "1GB" in this text must match dSpaceNeed in EnvironmentalDetection.
         /// </summary>
-        public string ed_dist_space_not_enough { get { return "硬盘剩余空间小于应用所需的硬盘空间（1GB），可能导致使用不正常，请清理硬盘。是否继续使用应用？"; } }
+        public string ed_disk_space_not_enough { get { return "硬盘剩余空间小于应用所需的硬盘空间（1GB），可能导致使用不正常，请清理硬盘。是否继续使用应用？"; } }
         public string ed_assembly_not_found { get { return "缺少.NET系统核心组件，可能导致使用不正常，请联系软件供应商。"; } }
     }
 
@@ -52,7 +52,7 @@ namespace G.DeskCore
         /// <summary>
         /// The "1GB" in this text must match dSpaceNeed in EnvironmentalDetection.
         /// </summary>
-        public string ed_dist_space_not_enough { get { return "硬盤剩餘空間小於應用所需的硬盤空間（1GB），可能導致使用不正常，請清理硬盤。是否繼續使用應用？"; } }
+        public string ed_disk_space_not_enough { get { return "硬盤剩餘空間小於應用所需的硬盤空間（1GB），可能導致使用不正常，請清理硬盤。是否繼續使用應用？"; } }
         public string ed_assembly_not_found { get { return "缺少.NET系統核心組件，可能導致使用不正常，請聯繫軟体供應商。"; } }
     }
 
@@ -77,7 +77,7 @@ namespace G.DeskCore
         /// <summary>
         /// The "1GB" in this text must match dSpaceNeed in EnvironmentalDetection.
         /// </summary>
-        public string ed_dist_space_not_enough { get { return "Hard disk space is less than required for the application of hard disk space (1GB), may lead to abnormal use, please clean up your hard drive. Whether to continue using the application?"; } }
+        public string ed_disk_space_not_enough { get { return "Hard disk space is less than required for the application of hard disk space (1GB), may lead to abnormal use, please clean up your hard drive. Whether to continue using the application?"; } }
         public string ed_assembly_not_found { get { return "Missing .NET system core components, may lead to abnormal use, please contact the software vendor."; } }
     }
 }

@@ -29,7 +29,7 @@ namespace G.DeskCore
         string tooltip_warning { get; }
         string ed_wmi_not_exist { get; }
         string ed_wmi_not_start { get; }
-        string ed_dist_space_not_enough { get; }
+        string ed_disk_space_not_enough { get; }
         string ed_assembly_not_found { get; }
     }
 }

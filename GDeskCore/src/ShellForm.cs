@@ -40,7 +40,7 @@ namespace G.DeskCore
         #endregion
 
         
-        #region constuctor
+        #region constructor
         public ShellForm()
         {
             InitializeComponent();

@@ -57,7 +57,7 @@ namespace GDeskCommon.Tests
         [Fact]
         public void Print_AddressNotInRange_AnswersConnectFailed()
         {
-            Assert.Equal(PrinterStatusCode.ConnectFaild, BTPrinterOperation.Print("00:11:22:33:44:66", false, "0000", new byte[] { 0x41 }, "pos/esc"));
+            Assert.Equal(PrinterStatusCode.ConnectFailed, BTPrinterOperation.Print("00:11:22:33:44:66", false, "0000", new byte[] { 0x41 }, "pos/esc"));
         }
     }
 }

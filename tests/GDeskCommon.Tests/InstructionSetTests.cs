@@ -39,10 +39,10 @@ namespace GDeskCommon.Tests
             Assert.False(error.AutocutterError || error.AutoRecoverableError);
 
             PrinterRollPaperSensorStatusModel roll = new PrinterRollPaperSensorStatusModel(0x64);
-            Assert.Equal(-1, roll.PagerNearEndSensor);
-            Assert.Equal(4, roll.PagerEndSensor);
-            Assert.Equal(4, new PrinterRollPaperSensorStatusModel(0x0C).PagerNearEndSensor);
-            Assert.Equal(0, new PrinterRollPaperSensorStatusModel(0x0C).PagerEndSensor);
+            Assert.Equal(-1, roll.PaperNearEndSensor);
+            Assert.Equal(4, roll.PaperEndSensor);
+            Assert.Equal(4, new PrinterRollPaperSensorStatusModel(0x0C).PaperNearEndSensor);
+            Assert.Equal(0, new PrinterRollPaperSensorStatusModel(0x0C).PaperEndSensor);
 
             Assert.Equal(PrinterStatusCode.CoverIsOpen, TSCPrinterStatusModel.GetStatus(0x01));
             Assert.Equal(PrinterStatusCode.CoverIsOpen, TSCPrinterStatusModel.GetStatus(0x40));

@@ -54,7 +54,7 @@ namespace GDeskCommon.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Assert.Equal(PrinterStatusCode.ConnectFaild, WifiPrinterOperation.Print("127.0.0.1", port, Receipt, "pos/esc"));
+            Assert.Equal(PrinterStatusCode.ConnectFailed, WifiPrinterOperation.Print("127.0.0.1", port, Receipt, "pos/esc"));
         }
 
         [Fact]

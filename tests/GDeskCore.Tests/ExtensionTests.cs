@@ -81,19 +81,19 @@ namespace GDeskCore.Tests
         public void Device_MissingOrWrongArgument_Answers301AtOnce()
         {
             var page = Page();
-            Assert.Equal(ApiStatusCode.ArgmentsError, Support.Code(Support.Call(page, "device.printWifi", "127.0.0.1")));
+            Assert.Equal(ApiStatusCode.ArgumentsError, Support.Code(Support.Call(page, "device.printWifi", "127.0.0.1")));
             var callback = new Support.Fn();
             Support.Call(page, "device.printWifi", "127.0.0.1", 9100, "not base64!", "pos/esc", callback);
-            Assert.Equal(ApiStatusCode.ArgmentsError, Support.Code(callback.Args[0]));
+            Assert.Equal(ApiStatusCode.ArgumentsError, Support.Code(callback.Args[0]));
         }
 
         [Fact]
         public void Device_SerialPortThatDoesNotExist_AnswersItsOperationsCode()
         {
             var page = Page();
-            Assert.Equal(ScaleStatusCode.ConnectFaild, Support.Code(Support.Await(page, "device.getWeight", "COM99", 9600)));
-            Assert.Equal(PrinterStatusCode.ConnectFaild, Support.Code(Support.Await(page, "device.checkDisplay", "COM99", 9600)));
-            Assert.Equal(PrinterStatusCode.ConnectFaild, Support.Code(Support.Await(page, "device.printCom", "COM99", 9600, Receipt64, "pos/esc")));
+            Assert.Equal(ScaleStatusCode.ConnectFailed, Support.Code(Support.Await(page, "device.getWeight", "COM99", 9600)));
+            Assert.Equal(PrinterStatusCode.ConnectFailed, Support.Code(Support.Await(page, "device.checkDisplay", "COM99", 9600)));
+            Assert.Equal(PrinterStatusCode.ConnectFailed, Support.Code(Support.Await(page, "device.printCom", "COM99", 9600, Receipt64, "pos/esc")));
         }
 
         [Fact]

@@ -16,13 +16,13 @@ namespace G.DeskCommon.Api
         {
             if (!RawPrinterHelper.OpenPrinter(printerName, out IntPtr hPrinter, IntPtr.Zero))
             {
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             try
             {
                 if (!GetPrinter(hPrinter, 6, out int status, 4, out int needed))
                 {
-                    return PrinterStatusCode.ReadOrWriteFaild;
+                    return PrinterStatusCode.ReadOrWriteFailed;
                 }
                 // PRINTER_STATUS_ bits: OFFLINE, DOOR_OPEN, PAPER_OUT, PAPER_JAM, PAUSED, NOT_AVAILABLE,
                 // ERROR, then BUSY | PRINTING | PROCESSING.

@@ -13,6 +13,6 @@ namespace G.DeskCommon.Model
         /// <summary>
         /// 参数错误
         /// </summary>
-        public static readonly int ArgmentsError = 301;
+        public static readonly int ArgumentsError = 301;
     }
 }

@@ -13,7 +13,7 @@ namespace G.DeskCommon.Model
         public static readonly int UnknownError = 600;
         public static readonly int CardConnectFailed = 601;
         public static readonly int CardConnectUnknownError = 602;
-        public static readonly int ConnectFaild = 603;
-        public static readonly int ReadOrWriteFaild = 604;
+        public static readonly int ConnectFailed = 603;
+        public static readonly int ReadOrWriteFailed = 604;
     }
 }

@@ -21,13 +21,13 @@ namespace G.DeskCommon.Model
         /// 0：打印机有足够的纸。-1：-打印机滚筒纸紧（打印),-1 :打印机滚筒纸部分小于传感器（不打印）；
         /// 4：打印机滚筒纸将近尽（由传感器确定），直到将近尽指示器为纸尽状态
         /// </summary>
-        public int PagerNearEndSensor { get; private set; }
+        public int PaperNearEndSensor { get; private set; }
         /// <summary>
         /// 卷纸光学传感器状态
         /// 0：打印机有足够的纸。-1：-打印机滚筒纸紧（打印),-1 :打印机滚筒纸部分小于传感器（不打印）；
         /// * 4：打印机滚筒纸将近尽（由传感器确定），直到将近尽指示器为纸尽状态
         /// </summary>
-        public int PagerEndSensor { get; private set; }
+        public int PaperEndSensor { get; private set; }
 
         /// <summary>
         /// Each sensor is described by a pair of bits: both clear gives 0, both set gives 4, and
@@ -41,32 +41,32 @@ namespace G.DeskCommon.Model
             // 01:0x00 00:0x30 纸支柱光学传感器状态。0：打印机有足够的纸,未超出
             if ((false == bits.Get(2) && false == bits.Get(3)))
             {
-                PagerNearEndSensor = 0;
+                PaperNearEndSensor = 0;
             }
             else if (bits.Get(2) && bits.Get(3))
             {
                 // For example a status of 0x0C gives 4 here, while 0x04 alone or 0x08 alone falls
                 // through to -1.
-                PagerNearEndSensor = 4;
+                PaperNearEndSensor = 4;
             }
             else
             {
-                PagerNearEndSensor = -1;
+                PaperNearEndSensor = -1;
             }
 
             // 01:0X00 00:0X30 //卷纸光学传感器状态 0：打印机有足够的纸。-1：-打印机滚筒纸紧（打印),-1 :打印机滚筒纸部分小于传感器（不打印）；4：打印机滚筒纸将近尽（由传感器确定），直到将近尽指示器为纸尽状态
             if ((false == bits.Get(5) && false == bits.Get(6)))
             {
-                PagerEndSensor = 0;
+                PaperEndSensor = 0;
             }
             else if (bits.Get(5) && bits.Get(6))
             {
                 // A status of 0x60 gives 4 here, while 0x20 alone or 0x40 alone gives -1.
-                PagerEndSensor = 4;
+                PaperEndSensor = 4;
             }
             else
             {
-                PagerEndSensor = -1;
+                PaperEndSensor = -1;
             }
         }
     }

@@ -35,11 +35,11 @@ namespace G.DeskCommon.Model
         /// <summary>
         /// 连接失败
         /// </summary>
-        public static readonly int ConnectFaild = 203;
+        public static readonly int ConnectFailed = 203;
         /// <summary>
         /// 读写文件失败
         /// </summary>
-        public static readonly int ReadOrWriteFaild = 204;
+        public static readonly int ReadOrWriteFailed = 204;
         /// <summary>
         /// 盖子未关闭
         /// </summary>

@@ -9,12 +9,12 @@ namespace G.DeskCommon.Model
         /// <summary>
         /// 无法连接电子秤
         /// </summary>
-        public static readonly int ConnectFaild = 203;
+        public static readonly int ConnectFailed = 203;
 
         /// <summary>
         /// 正在读取电子秤数据
         /// </summary>
-        public static readonly int GetingDataMode = 232;
+        public static readonly int GettingDataMode = 232;
 
         /// <summary>
         /// 电子秤未开始工作
@@ -24,7 +24,7 @@ namespace G.DeskCommon.Model
         /// <summary>
         /// 数据无法下载到电子秤
         /// </summary>
-        public static readonly int ReadOrWriteFaild = 204;
+        public static readonly int ReadOrWriteFailed = 204;
 
         /// <summary>
         /// 成功

@@ -8,14 +8,14 @@ namespace G.DeskCommon.Model
     {
         public bool NoError { get; set; }
         public bool Selected { get; set; }
-        public bool PagerEmpty { get; set; }
+        public bool PaperEmpty { get; set; }
 
         public USBPrinterClassRequestPortStatus(byte status)
         {
             System.Collections.BitArray b = new System.Collections.BitArray(new byte[] { status });
             NoError = b.Get(3);
             Selected = b.Get(4);
-            PagerEmpty = b.Get(5);
+            PaperEmpty = b.Get(5);
         }
     }
 }

@@ -110,12 +110,12 @@ namespace G.DeskCommon.Printer
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
             {
                 cli.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             if (!cli.Connected)
             {
                 cli.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
@@ -143,7 +143,7 @@ namespace G.DeskCommon.Printer
                 }
                 else
                 {
-                    return PrinterStatusCode.ReadOrWriteFaild;
+                    return PrinterStatusCode.ReadOrWriteFailed;
                 }
                 // Gives the printer 300 ms to take the data before the link is closed in finally.
                 System.Threading.Thread.Sleep(300);
@@ -152,7 +152,7 @@ namespace G.DeskCommon.Printer
             catch (Exception ex)
             {
                 Logger.Current.Error(ex);
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
             finally
             {
@@ -174,7 +174,7 @@ namespace G.DeskCommon.Printer
         }
         /// <summary>
         /// Uses the blocking Connect with no timeout of its own. Any connect exception is logged
-        /// and reported as ConnectFaild.
+        /// and reported as ConnectFailed.
         /// </summary>
         public static int Check(string address, bool authenticated, string pin, string instructionSetName)
         {
@@ -198,14 +198,14 @@ namespace G.DeskCommon.Printer
             {
                 Logger.Current.Error(ex);
                 cli.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
             {
                 if (!cli.Connected)
                 {
-                    return PrinterStatusCode.ConnectFaild;
+                    return PrinterStatusCode.ConnectFailed;
                 }
                 ns = cli.GetStream();
                 if (ns.CanWrite && ns.CanRead)
@@ -216,7 +216,7 @@ namespace G.DeskCommon.Printer
                 }
                 else
                 {
-                    return PrinterStatusCode.ReadOrWriteFaild;
+                    return PrinterStatusCode.ReadOrWriteFailed;
                 }
             }
             catch

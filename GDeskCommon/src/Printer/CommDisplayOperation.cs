@@ -39,7 +39,7 @@ namespace G.DeskCommon.Printer
                     catch (Exception ex)
                     {
                         Logger.Current.Error(ex);
-                        return PrinterStatusCode.ConnectFaild;
+                        return PrinterStatusCode.ConnectFailed;
                     }
                 }
                 // Write only, with no status read. Success means the bytes were handed to the
@@ -50,7 +50,7 @@ namespace G.DeskCommon.Printer
             catch (Exception ex)
             {
                 Logger.Current.Error(ex);
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
         }
         /// <summary>
@@ -75,14 +75,14 @@ namespace G.DeskCommon.Printer
                 catch (Exception ex)
                 {
                     Logger.Current.Error(ex);
-                    return PrinterStatusCode.ConnectFaild;
+                    return PrinterStatusCode.ConnectFailed;
                 }
             }
             if (comm.IsOpen)
             {
                 return PrinterStatusCode.Success;
             }
-            return PrinterStatusCode.ConnectFaild;
+            return PrinterStatusCode.ConnectFailed;
         }
         public static void CommSafeClose()
         {

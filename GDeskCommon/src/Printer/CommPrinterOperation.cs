@@ -64,7 +64,7 @@ namespace G.DeskCommon.Printer
         /// <summary>
         /// The shared port must be closed on entry, because setting PortName or calling Open on an
         /// open port throws. A port that cannot be set up or opened is logged and reported as
-        /// ConnectFaild.
+        /// ConnectFailed.
         /// </summary>
         public static int Print(string portName, int baudRate, byte[] content, string instructionSetName)
         {
@@ -93,15 +93,15 @@ namespace G.DeskCommon.Printer
                     catch (Exception ex)
                     {
                         Logger.Current.Error(ex);
-                        return PrinterStatusCode.ReadOrWriteFaild;
+                        return PrinterStatusCode.ReadOrWriteFailed;
                     }
                 }
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             catch (Exception ex)
             {
                 Logger.Current.Error(ex);
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             finally
             {
@@ -134,15 +134,15 @@ namespace G.DeskCommon.Printer
                     catch (Exception ex)
                     {
                         Logger.Current.Error(ex);
-                        return PrinterStatusCode.ReadOrWriteFaild;
+                        return PrinterStatusCode.ReadOrWriteFailed;
                     }
                 }
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             catch (Exception ex)
             {
                 Logger.Current.Error(ex);
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             finally
             {

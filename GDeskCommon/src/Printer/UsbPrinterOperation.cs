@@ -24,7 +24,7 @@ namespace G.DeskCommon.Printer
             // -1 is INVALID_HANDLE_VALUE from CreateFile.
             if (hPrinterFile.ToInt32() == -1)
             {
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             // Every exit after this point closes the handle before returning.
             int readResult = instructionSet.CheckForUSB(hPrinterFile);
@@ -37,7 +37,7 @@ namespace G.DeskCommon.Printer
             if (!Kernel32Api.WriteFile(hPrinterFile, printContent, (uint)printContent.Length, ref ret, IntPtr.Zero))
             {
                 Kernel32Api.CloseHandle(hPrinterFile);
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
             readResult = instructionSet.CheckAfterForUSB(hPrinterFile);
             Kernel32Api.CloseHandle(hPrinterFile);
@@ -53,7 +53,7 @@ namespace G.DeskCommon.Printer
                     0, IntPtr.Zero);
             if (hPrinterFile.ToInt32() == -1)
             {
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             int readResult = instructionSet.CheckForUSB(hPrinterFile);
             Kernel32Api.CloseHandle(hPrinterFile);

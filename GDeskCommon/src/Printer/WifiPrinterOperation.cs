@@ -21,17 +21,17 @@ namespace G.DeskCommon.Printer
             TcpClient ipClient = new TcpClient();
             NetworkStream ns = null;
             // Waits at most PrintTimeOut ms for the connection. Both a timeout and a failed
-            // connect give ConnectFaild.
+            // connect give ConnectFailed.
             var ar = ipClient.BeginConnect(ip, port, null, null);
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
             {
                 ipClient.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             if (!ipClient.Connected)
             {
                 ipClient.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
@@ -45,7 +45,7 @@ namespace G.DeskCommon.Printer
                     instructionSet.FindDevicesForWifi(ns, ref productName, ref manufacturer);
                     return PrinterStatusCode.Success;
                 }
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
             catch (Exception ex)
             {
@@ -72,7 +72,7 @@ namespace G.DeskCommon.Printer
         }
         /// <summary>
         /// Writes only when the pre-check returns Success. The result is the post-print check, and any
-        /// exception gives ReadOrWriteFaild.
+        /// exception gives ReadOrWriteFailed.
         /// </summary>
         public static int Print(string ip, int port, byte[] printContent, string instructionSetName)
         {
@@ -82,12 +82,12 @@ namespace G.DeskCommon.Printer
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
             {
                 ipClient.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             if (!ipClient.Connected)
             {
                 ipClient.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
@@ -105,11 +105,11 @@ namespace G.DeskCommon.Printer
                     ns.Write(printContent, 0, printContent.Length);
                     return instructionSet.CheckAfterPrintForWifi(ns);
                 }
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
             catch
             {
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
             finally
             {
@@ -139,12 +139,12 @@ namespace G.DeskCommon.Printer
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(CommonClass.PrintTimeOut)))
             {
                 ipClient.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             if (!ipClient.Connected)
             {
                 ipClient.Close();
-                return PrinterStatusCode.ConnectFaild;
+                return PrinterStatusCode.ConnectFailed;
             }
             IInstructionSet instructionSet = InstructionSetFactory.Create(instructionSetName);
             try
@@ -156,11 +156,11 @@ namespace G.DeskCommon.Printer
                     ns.ReadTimeout = CommonClass.PrintTimeOut;
                     return instructionSet.CheckForWifi(ns);
                 }
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
             catch
             {
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
             finally
             {

@@ -101,7 +101,7 @@ namespace G.DeskCommon.Scale
                     catch (Exception ex)
                     {
                         Logger.Current.Error(ex);
-                        return ScaleStatusCode.ConnectFaild;
+                        return ScaleStatusCode.ConnectFailed;
                     }
                 }
                 // Nothing has been received since the port opened, so allow 1 s for the first
@@ -120,7 +120,7 @@ namespace G.DeskCommon.Scale
                 string weightTemp = CurrentWeight;
                 long l;
                 // Only whole-number text counts as a weight. "NULL", an empty string or a decimal
-                // gives GetingDataMode.
+                // gives GettingDataMode.
                 if (long.TryParse(weightTemp, out l))
                 {
                     weight = weightTemp;
@@ -128,13 +128,13 @@ namespace G.DeskCommon.Scale
                 }
                 else
                 {
-                    return ScaleStatusCode.GetingDataMode;
+                    return ScaleStatusCode.GettingDataMode;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Current.Error(ex);
-                return ScaleStatusCode.ReadOrWriteFaild;
+                return ScaleStatusCode.ReadOrWriteFailed;
             }
         }
         public static int Check(string portName, int baudRate)
@@ -160,7 +160,7 @@ namespace G.DeskCommon.Scale
                     catch (Exception ex)
                     {
                         Logger.Current.Error(ex);
-                        return ScaleStatusCode.ConnectFaild;
+                        return ScaleStatusCode.ConnectFailed;
                     }
                 }
                 // 1.1 s is longer than the watchdog's 2 s tick granularity needs and gives a
@@ -178,7 +178,7 @@ namespace G.DeskCommon.Scale
                 }
                 else
                 {
-                    return ScaleStatusCode.GetingDataMode;
+                    return ScaleStatusCode.GettingDataMode;
                 }
             }
             catch

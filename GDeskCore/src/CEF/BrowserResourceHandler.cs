@@ -14,7 +14,7 @@ namespace G.DeskCore.CEF
         private static int _requestNo;
 
         private byte[] responseData;
-        private string fileExtend = string.Empty;
+        private string fileExtension = string.Empty;
         private int pos;
 
         protected override bool ProcessRequest(CefRequest request, CefCallback callback)
@@ -38,7 +38,7 @@ namespace G.DeskCore.CEF
 
                 // Extension is taken from the last dot of the URL without its query or fragment.
                 var extendIndex = url.LastIndexOf(".");
-                fileExtend = url.Substring(extendIndex + 1, url.Length - extendIndex - 1);
+                fileExtension = url.Substring(extendIndex + 1, url.Length - extendIndex - 1);
 
                 responseData = File.ReadAllBytes(path);
                 callback.Continue();
@@ -55,7 +55,7 @@ namespace G.DeskCore.CEF
 
         protected override void GetResponseHeaders(CefResponse response, out long responseLength, out string redirectUrl)
         {
-            switch (fileExtend)
+            switch (fileExtension)
             {
                 // Unknown extensions are sent as text/html.
                 case "html": response.MimeType = "text/html"; break;

@@ -52,9 +52,9 @@ namespace G.DeskCore.Plugin
         /// A missing or wrong argument: 301 at once, through the callback when one was given, else
         /// as the return value.
         /// </summary>
-        public static CefV8Value ArgmentsError(CefV8Value callback)
+        public static CefV8Value ArgumentsError(CefV8Value callback)
         {
-            var value = CefV8ValueConvert.SerializeObject(new { code = ApiStatusCode.ArgmentsError });
+            var value = CefV8ValueConvert.SerializeObject(new { code = ApiStatusCode.ArgumentsError });
             if (callback == null)
             {
                 return value;

@@ -38,7 +38,7 @@ namespace G.DeskCore.Plugin
             catch (ArgumentException)
             {
                 // also setText('') (Clipboard.SetText refuses empty text)
-                returnValue = AsyncCall.ArgmentsError(null);
+                returnValue = AsyncCall.ArgumentsError(null);
             }
             catch (Exception ex)
             {

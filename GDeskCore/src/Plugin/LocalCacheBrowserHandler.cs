@@ -46,7 +46,7 @@ namespace G.DeskCore.Plugin
             }
             catch (ArgumentException)
             {
-                returnValue = AsyncCall.ArgmentsError(cb);
+                returnValue = AsyncCall.ArgumentsError(cb);
             }
             return true;
         }

@@ -43,7 +43,7 @@ namespace G.DeskCore.Plugin
             }
             catch (ArgumentException)
             {
-                returnValue = AsyncCall.ArgmentsError(null);
+                returnValue = AsyncCall.ArgumentsError(null);
             }
             return true;
         }

@@ -85,7 +85,7 @@ namespace G.DeskCommon.CardReader.Protocol
             uid = string.Empty;
             if (!Init())
             {
-                return CardReaderStatusCode.ConnectFaild;
+                return CardReaderStatusCode.ConnectFailed;
             }
 
             // A connect or read failure disconnects too, so the handles are released on every
@@ -124,7 +124,7 @@ namespace G.DeskCommon.CardReader.Protocol
             if (retCode != WinscardApi.SCARD_S_SUCCESS)
             {
                 Logger.Current.Error("获取芯片编号失败：" + WinscardApi.GetScardErrMsg(retCode));
-                return CardReaderStatusCode.ReadOrWriteFaild;
+                return CardReaderStatusCode.ReadOrWriteFailed;
             }
 
             // The last two received bytes are the SW1 SW2 status word: any word but 90 00 is a
@@ -132,7 +132,7 @@ namespace G.DeskCommon.CardReader.Protocol
             // 4-byte UID such as "04A1B2C3".
             if (RecvLength < 2 || RecvBuffer[RecvLength - 2] != 0x90 || RecvBuffer[RecvLength - 1] != 0x00)
             {
-                return CardReaderStatusCode.ReadOrWriteFaild;
+                return CardReaderStatusCode.ReadOrWriteFailed;
             }
             for (int i = 0; i <= RecvLength - 3; i++)
             {

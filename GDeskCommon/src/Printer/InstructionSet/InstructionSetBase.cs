@@ -147,13 +147,13 @@ namespace G.DeskCommon.Printer.InstructionSet
             if (nRet == 1)
             {
                 USBPrinterClassRequestPortStatus status = new USBPrinterClassRequestPortStatus(readBuffer[0]);
-                if (status.PagerEmpty) return PrinterStatusCode.NoPaper;
+                if (status.PaperEmpty) return PrinterStatusCode.NoPaper;
                 return PrinterStatusCode.Success;
             }
             else
             {
                 Logger.Current.Error("InnerCheck Error:" + Marshal.GetLastWin32Error());
-                return PrinterStatusCode.ReadOrWriteFaild;
+                return PrinterStatusCode.ReadOrWriteFailed;
             }
         }
         /// <summary>
@@ -163,11 +163,11 @@ namespace G.DeskCommon.Printer.InstructionSet
         /// </summary>
         public virtual int CheckAfterForUSB(IntPtr handle)
         {
-            int nRet = PrinterStatusCode.ReadOrWriteFaild;
+            int nRet = PrinterStatusCode.ReadOrWriteFailed;
             int t = CommonClass.PrintTimeOut;
             while ((t = t - 1000) > 0)
             {
-                if (PrinterStatusCode.ReadOrWriteFaild == this.CheckForUSB(handle))
+                if (PrinterStatusCode.ReadOrWriteFailed == this.CheckForUSB(handle))
                 {
                     Thread.Sleep(1000);
                 }
