@@ -87,11 +87,10 @@ namespace G.DeskCommon
         /// </summary>
         private static bool ConnectServer()
         {
-            HttpHelper httpHelper = new DotNet.Utilities.HttpHelper();
-            bool flag;
+            HttpHelper httpHelper = new HttpHelper();
             try
             {
-                DotNet.Utilities.HttpResult html = httpHelper.GetHtml(new DotNet.Utilities.HttpItem()
+                HttpResult result = httpHelper.GetHtml(new HttpItem()
                 {
                     Method = "head",
                     URL = Logger._uploadLogUrl,
@@ -102,20 +101,18 @@ namespace G.DeskCommon
                 });
                 // Only status 0 counts as no answer; any other status, error codes included, lets
                 // the upload go ahead.
-                if (html.StatusCode == 0)
+                if (result.StatusCode == 0)
                 {
-                    Logger.Current.Debug(string.Concat("UPDATE LOG: ConnectServer Failed! StatusCode:", html.StatusCode, Logger._uploadLogUrl));
-                    flag = false;
-                    return flag;
+                    Logger.Current.Debug(string.Concat("UPDATE LOG: ConnectServer Failed! StatusCode:", result.StatusCode, Logger._uploadLogUrl));
+                    return false;
                 }
                 return true;
             }
             catch (Exception exception)
             {
                 Logger.Current.Debug(string.Concat("UPDATE LOG: ConnectServer Failed!", exception.Message, exception.StackTrace));
-                flag = false;
             }
-            return flag;
+            return false;
         }
 
         /// <summary>
@@ -124,16 +121,15 @@ namespace G.DeskCommon
         /// </summary>
         private static bool buildingData(ref string postData)
         {
-            bool flag;
             try
             {
                 // Oldest first, at most 200 per table, so one request carries up to 400 entries.
                 // ClearDBLog must use the same order, and the counts kept here as its limits.
-                DataSet dataSet = DbHelperSQLite.Query("select * from app_log order by date asc, rowid asc limit 200");
-                DataSet dataSet1 = DbHelperSQLite.Query("select * from webview_log order by date asc, rowid asc limit 200");
-                Logger._appLogCount = dataSet.Tables[0].Rows.Count;
-                Logger._webviewLogCount = dataSet1.Tables[0].Rows.Count;
-                if (dataSet.Tables[0].Rows.Count != 0 || dataSet1.Tables[0].Rows.Count != 0)
+                DataSet appLogs = DbHelperSQLite.Query("select * from app_log order by date asc, rowid asc limit 200");
+                DataSet webviewLogs = DbHelperSQLite.Query("select * from webview_log order by date asc, rowid asc limit 200");
+                Logger._appLogCount = appLogs.Tables[0].Rows.Count;
+                Logger._webviewLogCount = webviewLogs.Tables[0].Rows.Count;
+                if (appLogs.Tables[0].Rows.Count != 0 || webviewLogs.Tables[0].Rows.Count != 0)
                 {
                     UploadDeviceInfoModel uploadDeviceInfoModel = new UploadDeviceInfoModel()
                     {
@@ -141,11 +137,11 @@ namespace G.DeskCommon
                         deviceId = OSDevice.GetNetCardMAC(),
                         deviceType = OSDevice.GetComputerType()
                     };
-                    string str = string.Empty;
-                    string str1 = string.Empty;
-                    OSDevice.GetOperatingSystem(ref str, ref str1);
-                    uploadDeviceInfoModel.os = str;
-                    uploadDeviceInfoModel.platformVersion = str1;
+                    string os = string.Empty;
+                    string version = string.Empty;
+                    OSDevice.GetOperatingSystem(ref os, ref version);
+                    uploadDeviceInfoModel.os = os;
+                    uploadDeviceInfoModel.platformVersion = version;
                     uploadDeviceInfoModel.platform = "Windows";
                     if (uploadDeviceInfoModel.os.IndexOf("windows", StringComparison.OrdinalIgnoreCase) > -1)
                     {
@@ -153,43 +149,41 @@ namespace G.DeskCommon
                     }
                     if (ConfigurationManager.AppSettings["version"] != null)
                     {
-                        uploadDeviceInfoModel.appShell = ConfigurationManager.AppSettings["version"].ToString();
+                        uploadDeviceInfoModel.appShell = ConfigurationManager.AppSettings["version"];
                     }
                     SetupModel setupModel = (new SetupXml()).Read();
                     uploadDeviceInfoModel.mPosWebVersion = setupModel.IsPosSetup;
                     uploadDeviceInfoModel.mOfficeWebVersion = setupModel.IsOfficeStup;
                     List<UploadLogs> uploadLogs = new List<UploadLogs>();
-                    for (int i = 0; i < dataSet.Tables[0].Rows.Count; i++)
+                    for (int i = 0; i < appLogs.Tables[0].Rows.Count; i++)
                     {
-                        string str2 = dataSet.Tables[0].Rows[i]["message"].ToString();
+                        string message = appLogs.Tables[0].Rows[i]["message"].ToString();
                         // Messages are cut to 2048 characters to bound the request size.
-                        if (str2.Length > 2048)
+                        if (message.Length > 2048)
                         {
-                            str2 = str2.Substring(0, 2048);
-                        }
-                        List<UploadLogs> uploadLogs1 = uploadLogs;
-                        UploadLogs uploadLog = new UploadLogs()
-                        {
-                            date = dataSet.Tables[0].Rows[i]["date"].ToString(),
-                            level = dataSet.Tables[0].Rows[i]["level"].ToString(),
-                            type = "app",
-                            content = string.Format("message:{4},appdomain:{0},location:{1},method:{2},pc-name:{3}", new object[] { dataSet.Tables[0].Rows[i]["appdomain"].ToString(), dataSet.Tables[0].Rows[i]["location"].ToString(), dataSet.Tables[0].Rows[i]["method"].ToString(), dataSet.Tables[0].Rows[i]["username"].ToString(), str2 })
-                        };
-                        uploadLogs1.Add(uploadLog);
-                    }
-                    for (int j = 0; j < dataSet1.Tables[0].Rows.Count; j++)
-                    {
-                        string str3 = dataSet1.Tables[0].Rows[j]["message"].ToString();
-                        if (str3.Length > 2048)
-                        {
-                            str3 = str3.Substring(0, 2048);
+                            message = message.Substring(0, 2048);
                         }
                         uploadLogs.Add(new UploadLogs()
                         {
-                            date = dataSet1.Tables[0].Rows[j]["date"].ToString(),
-                            level = dataSet1.Tables[0].Rows[j]["level"].ToString(),
+                            date = appLogs.Tables[0].Rows[i]["date"].ToString(),
+                            level = appLogs.Tables[0].Rows[i]["level"].ToString(),
+                            type = "app",
+                            content = string.Format("message:{4},appdomain:{0},location:{1},method:{2},pc-name:{3}", appLogs.Tables[0].Rows[i]["appdomain"].ToString(), appLogs.Tables[0].Rows[i]["location"].ToString(), appLogs.Tables[0].Rows[i]["method"].ToString(), appLogs.Tables[0].Rows[i]["username"].ToString(), message)
+                        });
+                    }
+                    for (int j = 0; j < webviewLogs.Tables[0].Rows.Count; j++)
+                    {
+                        string message = webviewLogs.Tables[0].Rows[j]["message"].ToString();
+                        if (message.Length > 2048)
+                        {
+                            message = message.Substring(0, 2048);
+                        }
+                        uploadLogs.Add(new UploadLogs()
+                        {
+                            date = webviewLogs.Tables[0].Rows[j]["date"].ToString(),
+                            level = webviewLogs.Tables[0].Rows[j]["level"].ToString(),
                             type = "web",
-                            content = str3
+                            content = message
                         });
                     }
                     UploadLogModel uploadLogModel = new UploadLogModel()
@@ -207,21 +201,19 @@ namespace G.DeskCommon
             catch (Exception exception)
             {
                 Logger.Current.Debug(string.Concat("UPDATE LOG: buildingData Failed!", exception.Message, exception.StackTrace));
-                flag = false;
             }
-            return flag;
+            return false;
         }
 
         private static bool UploadLogs(string data)
         {
-            HttpHelper httpHelper = new DotNet.Utilities.HttpHelper();
-            bool flag;
+            HttpHelper httpHelper = new HttpHelper();
             try
             {
                 WebHeaderCollection webHeaderCollection = new WebHeaderCollection();
                 // The same value as deviceInfo.deviceId in the body.
                 webHeaderCollection.Add("brivirio-device-id", OSDevice.GetNetCardMAC());
-                DotNet.Utilities.HttpResult statusCode = httpHelper.GetHtml(new DotNet.Utilities.HttpItem()
+                HttpResult result = httpHelper.GetHtml(new HttpItem()
                 {
                     Header = webHeaderCollection,
                     Method = "post",
@@ -230,7 +222,7 @@ namespace G.DeskCommon
                     ReadWriteTimeout = 5000,
                     UserAgent = Logger._userAgent,
                     Encoding = Encoding.UTF8,
-                    PostDataType = DotNet.Utilities.PostDataType.Byte,
+                    PostDataType = PostDataType.Byte,
                     PostEncoding = Encoding.UTF8,
                     PostdataByte = Encoding.UTF8.GetBytes(data),
                     Expect100Continue = false,
@@ -238,22 +230,17 @@ namespace G.DeskCommon
                 });
                 // Only 200 counts as delivered. Any other status keeps the rows for the next
                 // round.
-                if (statusCode.StatusCode == HttpStatusCode.OK)
+                if (result.StatusCode == HttpStatusCode.OK)
                 {
-                    flag = true;
+                    return true;
                 }
-                else
-                {
-                    Logger.Current.Error(string.Concat(new object[] { "[UPDATE LOG] UploadLogs Failed! statusCode:", statusCode.StatusCode, "    url:", Logger._uploadLogUrl }));
-                    flag = false;
-                }
+                Logger.Current.Error(string.Concat("[UPDATE LOG] UploadLogs Failed! statusCode:", result.StatusCode, "    url:", Logger._uploadLogUrl));
             }
             catch (Exception exception)
             {
                 Logger.Current.Error(string.Concat("[UPDATE LOG] UploadLogs Failed!", exception.Message, exception.StackTrace));
-                flag = false;
             }
-            return flag;
+            return false;
         }
 
         /// <summary>
@@ -282,24 +269,22 @@ namespace G.DeskCommon
         {
             try
             {
-                string str = "brivirio.db";
-                if (!File.Exists(str))
+                string dbFile = "brivirio.db";
+                if (!File.Exists(dbFile))
                 {
-                    SQLiteConnection.CreateFile(str);
+                    SQLiteConnection.CreateFile(dbFile);
                 }
+                DataSet appTable = DbHelperSQLite.Query("select count(*) from sqlite_master where type='table' and name='app_log';");
+                if (Convert.ToInt32(appTable.Tables[0].Rows[0][0]) == 0)
                 {
-                    DataSet dataSet = DbHelperSQLite.Query("select count(*) from sqlite_master where type='table' and name='app_log';");
-                    if (Convert.ToInt32(dataSet.Tables[0].Rows[0][0]) == 0)
-                    {
-                        // buildingData reads date, level, message, appdomain, location, method and
-                        // username from this table.
-                        DbHelperSQLite.ExecuteSql("CREATE TABLE app_log (    appdomain        VARCHAR,    [date]             DATETIME,    file             VARCHAR,    location         VARCHAR,    level            VARCHAR,    line             INTEGER,    message          VARCHAR,    method           VARCHAR,    stacktracedetail VARCHAR,    thread           VARCHAR,    username         VARCHAR);");
-                    }
-                    DataSet nums = DbHelperSQLite.Query("select count(*) from sqlite_master where type='table' and name='webview_log';");
-                    if (Convert.ToInt32(nums.Tables[0].Rows[0][0]) == 0)
-                    {
-                        DbHelperSQLite.ExecuteSql("CREATE TABLE webview_log ( appdomain VARCHAR, level     VARCHAR, [date]      DATETIME, message   VARCHAR);");
-                    }
+                    // buildingData reads date, level, message, appdomain, location, method and
+                    // username from this table.
+                    DbHelperSQLite.ExecuteSql("CREATE TABLE app_log (    appdomain        VARCHAR,    [date]             DATETIME,    file             VARCHAR,    location         VARCHAR,    level            VARCHAR,    line             INTEGER,    message          VARCHAR,    method           VARCHAR,    stacktracedetail VARCHAR,    thread           VARCHAR,    username         VARCHAR);");
+                }
+                DataSet webviewTable = DbHelperSQLite.Query("select count(*) from sqlite_master where type='table' and name='webview_log';");
+                if (Convert.ToInt32(webviewTable.Tables[0].Rows[0][0]) == 0)
+                {
+                    DbHelperSQLite.ExecuteSql("CREATE TABLE webview_log ( appdomain VARCHAR, level     VARCHAR, [date]      DATETIME, message   VARCHAR);");
                 }
             }
             catch
