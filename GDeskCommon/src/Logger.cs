@@ -60,7 +60,7 @@ namespace G.DeskCommon
                 Logger.InitLogDB();
                 if (ConfigurationManager.AppSettings["uploadLogUrl"] != null)
                 {
-                    Logger._uploadLogUrl = ConfigurationManager.AppSettings["uploadLogUrl"].ToString();
+                    Logger._uploadLogUrl = ConfigurationManager.AppSettings["uploadLogUrl"];
                 }
                 while (true)
                 {
@@ -151,7 +151,7 @@ namespace G.DeskCommon
                     {
                         uploadDeviceInfoModel.appShell = ConfigurationManager.AppSettings["version"];
                     }
-                    SetupModel setupModel = (new SetupXml()).Read();
+                    SetupModel setupModel = new SetupXml().Read();
                     uploadDeviceInfoModel.mPosWebVersion = setupModel.IsPosSetup;
                     uploadDeviceInfoModel.mOfficeWebVersion = setupModel.IsOfficeStup;
                     List<UploadLogs> uploadLogs = new List<UploadLogs>();

@@ -66,7 +66,7 @@ namespace G.DeskCore
             string prBaseUrl = "http://app.selvobex.com/local/";
             if (ConfigurationManager.AppSettings["appBaseUrl"] != null)
             {
-                prBaseUrl = ConfigurationManager.AppSettings["appBaseUrl"].ToString();
+                prBaseUrl = ConfigurationManager.AppSettings["appBaseUrl"];
             }
 
             // All arguments are scanned and each matching one overwrites the earlier result, so

@@ -164,7 +164,7 @@ namespace G.DeskCore
                     // passed to base, so no WM_CLOSE follows. The page is sent "OnExitApp"
                     // instead, and the window closes only after an "exit" message sets
                     // _isRealClose.
-                    if ((int)m.WParam == (int)Win32.Win32API.SC_CLOSE)
+                    if ((int)m.WParam == Win32.Win32API.SC_CLOSE)
                     {
                         CefProcessMessage message = CefProcessMessage.Create("OnExitApp");
                         cefWebBrowser.WebBrowser.CefBrowser.SendProcessMessage(CefProcessId.Renderer, message);
@@ -179,9 +179,8 @@ namespace G.DeskCore
         }
         private void RecvMessage(ref System.Windows.Forms.Message m)
         {
-            COPYDATASTRUCT MyCds = new COPYDATASTRUCT();
-            MyCds = (COPYDATASTRUCT)m.GetLParam(MyCds.GetType());
-            WebBrowser_ProcessMessageReceived(this, new ProcessMessageEventArgs(MyCds.lpData, null));
+            COPYDATASTRUCT cds = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
+            WebBrowser_ProcessMessageReceived(this, new ProcessMessageEventArgs(cds.lpData, null));
         }
         private void WebBrowser_ProcessMessageReceived(object sender, ProcessMessageEventArgs e)
         {
@@ -286,7 +285,6 @@ namespace G.DeskCore
                     if (Screen.AllScreens.Length > 1)
                     {
                         CloseSubMonitorForm();
-                        smFormList = null;
                         smFormList = new List<SubMonitorForm>();
                         foreach (var s in Screen.AllScreens)
                         {
@@ -537,12 +535,12 @@ namespace G.DeskCore
             // The filter is built from the MIME major type and the suggested extension. For
             // example, "application/pdf" and "report.pdf" give "application|*.pdf|all files|*.*".
             // MimeType must contain '/' for Substring to succeed.
-            save.Filter = "" + e.MimeType.Substring(0, e.MimeType.IndexOf("/")) + "|*" + Path.GetExtension(e.SuggestedName) + "|all files|*.*";
+            save.Filter = e.MimeType.Substring(0, e.MimeType.IndexOf("/")) + "|*" + Path.GetExtension(e.SuggestedName) + "|all files|*.*";
             save.FilterIndex = 0;
             save.FileName = e.SuggestedName;
             if (save.ShowDialog() == DialogResult.OK)
             {
-                e.DownloadPath = save.FileName.ToString();
+                e.DownloadPath = save.FileName;
                 // Only one progress form is created per download ID. Cancelling the dialog cancels
                 // the download.
                 if (!_dlFormList.ContainsKey(e.ID))

@@ -44,7 +44,7 @@ namespace G.DeskCommon.Model
         {
             // BitArray numbers bits from the least significant bit, so Get(2) tests 0x04, Get(3)
             // 0x08, Get(5) 0x20 and Get(6) 0x40.
-            BitArray bits = new BitArray(new byte[] { (byte)status });
+            BitArray bits = new BitArray(new byte[] { status });
             // For example a status of 0x24 sets RecoverableError and UnrecoverableError and leaves
             // the other two flags false.
             RecoverableError = bits.Get(2);

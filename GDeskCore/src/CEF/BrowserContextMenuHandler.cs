@@ -28,7 +28,7 @@ namespace G.DeskCore.CEF
             // The debug items appear only when appSettings "mode" contains "debug" as a
             // case-sensitive substring. For example, "debug-local" matches but "Debug" does not.
             // Otherwise the menu is cleared, so no context menu shows.
-            if (ConfigurationManager.AppSettings["mode"] != null && (ConfigurationManager.AppSettings["mode"].ToString().IndexOf("debug") > -1))
+            if (ConfigurationManager.AppSettings["mode"] != null && (ConfigurationManager.AppSettings["mode"].IndexOf("debug") > -1))
             {
                 model.AddItem(BrowserContextMenuHandler.MENU_ID_REFRESH, "Reload");
                 model.AddSeparator();

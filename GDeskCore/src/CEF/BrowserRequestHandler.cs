@@ -18,7 +18,7 @@ namespace G.DeskCore.CEF
             _core = core;
             // Any "mode" setting that contains "dns" anywhere turns on local fetching for every
             // request not caught by the two rules before it.
-            if (ConfigurationManager.AppSettings["mode"] != null && ConfigurationManager.AppSettings["mode"].ToString().IndexOf("dns") > -1)
+            if (ConfigurationManager.AppSettings["mode"] != null && ConfigurationManager.AppSettings["mode"].IndexOf("dns") > -1)
             {
                 _useLocalRequest = true;
             }

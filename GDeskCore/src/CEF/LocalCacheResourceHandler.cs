@@ -80,7 +80,7 @@ namespace G.DeskCore.CEF
                 response.Status = 404;
                 // A 404 has no body; responseData then stays null, and ReadResponse on it would
                 // throw.
-                responseLength = (int)0;
+                responseLength = 0;
             }
             
             var headers = new NameValueCollection(StringComparer.InvariantCultureIgnoreCase);

@@ -13,9 +13,8 @@ namespace G.DeskCore.Common
             // Argument 0 is the command and argument 1 its JSON text; BrowserClient reads them at
             // these same indexes.
             var message = CefProcessMessage.Create("MainForm");
-            var args1 = message.Arguments;
-            args1.SetString(0, cmd);
-            args1.SetString(1, args);
+            message.Arguments.SetString(0, cmd);
+            message.Arguments.SetString(1, args);
 
             browser.SendProcessMessage(CefProcessId.Browser, message);
             return true;

@@ -103,7 +103,6 @@ namespace G.DeskCommon.Printer.InstructionSet
                         SetupapiApi.SetupDiGetDeviceInterfaceDetail(hDevInfo, ref DevInfo, detailDataBuffer, nLength, ref nLength, ref detailedDevInfo);
                         // The device path string starts right after the 4-byte cbSize field.
                         var deviceDetail = Marshal.PtrToStringAuto(new IntPtr(detailDataBuffer.ToInt64() + 4));
-                        var tempinfo = CommonClass.GetDevicePnPEntity(CurrentDevicePath);
                         printerDevice[i] = new PrinterDeviceModel(deviceDetail, CommonClass.GetDevicePnPEntity(ParentDevicePath), CommonClass.GetDevicePnPEntity(CurrentDevicePath), CommonClass.GetDevicePnPEntity(ChildDevicePath));
                         bRet = true;
                     }

@@ -39,7 +39,7 @@ namespace G.DeskCommon.Printer.InstructionSet
         {
             // The status byte is a constant zero rather than a reply from the printer, so this
             // always maps to Success, the normal state, as the TSC sets report without a query.
-            return TSCPrinterStatusModel.GetStatus(new byte[] { 0x00 }[0]);
+            return TSCPrinterStatusModel.GetStatus(0x00);
         }
         public override int CheckAfterForUSB(IntPtr handle)
         {
