@@ -66,11 +66,11 @@ namespace G.DeskCommon
                 {
                     if (Logger.ConnectServer())
                     {
-                        string str = string.Empty;
-                        // Nothing is sent when both tables are empty (str stays empty). Rows are
+                        string postData = string.Empty;
+                        // Nothing is sent when both tables are empty (postData stays empty). Rows are
                         // deleted only after the server answered 200, so a failed round resends
                         // the same rows.
-                        if (Logger.buildingData(ref str) && !string.IsNullOrEmpty(str) && Logger.UploadLogs(str))
+                        if (Logger.buildingData(ref postData) && !string.IsNullOrEmpty(postData) && Logger.UploadLogs(postData))
                         {
                             Logger.ClearDBLog();
                         }

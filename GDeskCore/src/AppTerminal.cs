@@ -22,13 +22,13 @@ namespace G.DeskCore
             // Only the parent culture's name is compared, so a culture is matched by its parent;
             // any culture whose parent is not exactly "zh-CHS" or "zh-CHT" falls through to
             // English.
-            CultureInfo n = System.Globalization.CultureInfo.CurrentCulture;
-            if (n.Parent != null && n.Parent.Name == "zh-CHS")
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            if (culture.Parent != null && culture.Parent.Name == "zh-CHS")
             {
                 //简体中文
                 return new AppTerminalResource_Zh_CHS();
             }
-            else if (n.Parent != null && n.Parent.Name == "zh-CHT")
+            else if (culture.Parent != null && culture.Parent.Name == "zh-CHT")
             {
                 //繁体中文
                 return new AppTerminalResource_Zh_CHT();
@@ -235,15 +235,15 @@ namespace G.DeskCore
             string wmi = "Winmgmt";
             // WMI must be present and running. Either failure shows the same message and stops the
             // start-up.
-            ServiceController[] wmiC = ServiceController.GetServices();
+            ServiceController[] services = ServiceController.GetServices();
             bool wmiStatus = false;
             bool wmiExist = false;
-            for (int i = 0; i < wmiC.Length; i++)
+            for (int i = 0; i < services.Length; i++)
             {
-                if (wmiC[i].ServiceName.ToUpper().Equals(wmi.ToUpper()))
+                if (services[i].ServiceName.ToUpper().Equals(wmi.ToUpper()))
                 {
                     wmiExist = true;
-                    if (wmiC[i].Status == ServiceControllerStatus.Running)
+                    if (services[i].Status == ServiceControllerStatus.Running)
                     {
                         wmiStatus = true;
                         break;

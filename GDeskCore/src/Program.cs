@@ -120,11 +120,11 @@ namespace G.DeskCore
             // A separate cache folder per terminal type keeps the cookies and storage of Pos,
             // Office and Test apart. With a valid start URL the folder is also keyed by host and
             // port, e.g. cachedb\host_8080\Pos.
-            string jsDFOpath = string.Format("{0}\\cachedb\\{1}\\{2}",
+            string cachePath = string.Format("{0}\\cachedb\\{1}\\{2}",
                                     System.Windows.Forms.Application.StartupPath, AppTerminal.CurrentType, AppTerminal.CurrentType);
             if (uri != null)
             {
-                jsDFOpath =
+                cachePath =
                     string.Format("{0}\\cachedb\\{1}_{2}\\{3}", System.Windows.Forms.Application.StartupPath,
                                     uri.DnsSafeHost, uri.Port, AppTerminal.CurrentType);
             }
@@ -135,7 +135,7 @@ namespace G.DeskCore
                                        SingleProcess = false,
                                        MultiThreadedMessageLoop = (CefRuntime.Platform == CefRuntimePlatform.Windows),
                                        Locale = CultureInfo.CurrentCulture.Name,
-                                       CachePath = jsDFOpath,
+                                       CachePath = cachePath,
                                        CommandLineArgsDisabled = false,
                                        PersistSessionCookies = true,
                                        NoSandbox = true,
@@ -235,22 +235,22 @@ namespace G.DeskCore
             // only logged, so the service starts even if the rules were not added.
             try
             {
-                var lri = "Selvobex Aux Device Service";
+                var auxRuleName = "Selvobex Aux Device Service";
                 // This throws if "httpPort" is missing from the app settings; the catch logs it,
                 // and the web server and ads form still start.
-                var lrp = ConfigurationManager.AppSettings["httpPort"].ToString();
-                G.DeskCommon.OSDevice.NetFwAddInRule(lri, lrp, "TCP");
-                G.DeskCommon.OSDevice.NetFwAddOutRule(lri + "(Out)", lrp, "TCP");
+                var auxPort = ConfigurationManager.AppSettings["httpPort"].ToString();
+                OSDevice.NetFwAddInRule(auxRuleName, auxPort, "TCP");
+                OSDevice.NetFwAddOutRule(auxRuleName + "(Out)", auxPort, "TCP");
 
-                var dri = "Selvobex LDC Service";
-                var drp = "8877";
-                G.DeskCommon.OSDevice.NetFwAddInRule(dri, drp, "TCP");
-                G.DeskCommon.OSDevice.NetFwAddOutRule(dri + "(Out)", drp, "TCP");
+                var ldcRuleName = "Selvobex LDC Service";
+                var ldcPort = "8877";
+                OSDevice.NetFwAddInRule(ldcRuleName, ldcPort, "TCP");
+                OSDevice.NetFwAddOutRule(ldcRuleName + "(Out)", ldcPort, "TCP");
 
-                var pri = "Selvobex LDC Protection";
-                var prp = "8878";
-                G.DeskCommon.OSDevice.NetFwAddInRule(pri, prp, "TCP");
-                G.DeskCommon.OSDevice.NetFwAddOutRule(pri + "(Out)", prp, "TCP");
+                var protectionRuleName = "Selvobex LDC Protection";
+                var protectionPort = "8878";
+                OSDevice.NetFwAddInRule(protectionRuleName, protectionPort, "TCP");
+                OSDevice.NetFwAddOutRule(protectionRuleName + "(Out)", protectionPort, "TCP");
             }
             catch (Exception ex) { Logger.Current.Warn(ex); }
 

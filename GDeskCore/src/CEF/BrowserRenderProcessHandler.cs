@@ -240,8 +240,7 @@ namespace G.DeskCore.CEF
                     processMessage.Arguments.SetString(0, "setGeneratedPrintCode");
                     // The error is reported back through the browser process as a script-style
                     // object literal carrying the status code and request id.
-                    string tmpResult = "{err:'" + PrinterStatusCode.GeneratePosCodeNotFunction + "', id:'" + requestID + "'}";
-                    processMessage.Arguments.SetString(1, tmpResult);
+                    processMessage.Arguments.SetString(1, "{err:'" + PrinterStatusCode.GeneratePosCodeNotFunction + "', id:'" + requestID + "'}");
                     browser.SendProcessMessage(CefProcessId.Browser, processMessage);
                 }
                 else
