@@ -156,68 +156,64 @@ namespace G.DeskCore
                 // A background thread does not keep the process alive when the forms close.
                 System.Threading.Thread.CurrentThread.IsBackground = true;
 
+                // Both paths are relative to the current working directory, not to the
+                // executable's folder.
+                string updateFilePath = "mwinupdater.exe";
+                string updateBakFilePath = "mwinupdater.exe.bak";
+
+                if (File.Exists(updateFilePath) && File.Exists(updateBakFilePath))
                 {
-                    // Both paths are relative to the current working directory, not to the
-                    // executable's folder.
-                    string updateFilePath = "mwinupdater.exe";
-                    string updateBakFilePath = "mwinupdater.exe.bak";
-
-                    if (File.Exists(updateFilePath) && File.Exists(updateBakFilePath))
+                    FileInfo fileInfo = new FileInfo(updateFilePath);
+                    FileInfo fileBakInfo = new FileInfo(updateBakFilePath);
+                    if (fileInfo.Length != fileBakInfo.Length)
                     {
-                        FileInfo fileInfo = new FileInfo(updateFilePath);
-                        FileInfo fileBakInfo = new FileInfo(updateBakFilePath);
-                        if (fileInfo.Length != fileBakInfo.Length)
+                        // Waits with no time limit, checking once a second, until no process
+                        // named "mwinupdater" runs. The file cannot be replaced while it is in
+                        // use.
+                        while (true)
                         {
-                            // Waits with no time limit, checking once a second, until no process
-                            // named "mwinupdater" runs. The file cannot be replaced while it is in
-                            // use.
-                            while (true)
+                            if (!CommonClass.IfExist("mwinupdater"))
                             {
-                                if (!CommonClass.IfExist("mwinupdater"))
-                                {
-                                    break;
-                                }
-                                else
-                                {
-                                    System.Threading.Thread.Sleep(1000);
-                                }
+                                break;
                             }
-
-                            // The hashes are compared as a second check before anything is
-                            // overwritten.
-                            string md5File = CommonClass.GetMD5HashFromFile(updateFilePath);
-                            string md5BakFile = CommonClass.GetMD5HashFromFile(updateBakFilePath);
-                            if (md5File != md5BakFile)
+                            else
                             {
-                                try
+                                System.Threading.Thread.Sleep(1000);
+                            }
+                        }
+
+                        // The hashes are compared as a second check before anything is
+                        // overwritten.
+                        string md5File = CommonClass.GetMD5HashFromFile(updateFilePath);
+                        string md5BakFile = CommonClass.GetMD5HashFromFile(updateBakFilePath);
+                        if (md5File != md5BakFile)
+                        {
+                            try
+                            {
+                                // Closes any updater instance that started after the wait,
+                                // then pauses so it can release the file.
+                                CommonClass.CloseExe("mwinupdater");
+                                System.Threading.Thread.Sleep(1000);
+                                string updateTmpFolder = Environment.CurrentDirectory + "\\TempFolder";
+                                if (Directory.Exists(updateTmpFolder))
                                 {
-                                    // Closes any updater instance that started after the wait,
-                                    // then pauses so it can release the file.
-                                    CommonClass.CloseExe("mwinupdater");
-                                    System.Threading.Thread.Sleep(1000);
-                                    string updateTmpFolder = Environment.CurrentDirectory + "\\TempFolder";
-                                    if (Directory.Exists(updateTmpFolder))
-                                    {
-                                        DirectoryInfo dirInfo = new DirectoryInfo(updateTmpFolder);
-                                        // Deletes the updater's temporary folder and everything
-                                        // inside it before the restore.
-                                        dirInfo.Delete(true);
-                                    }
-                                    // Overwrites the updater with its backup. The backup itself is
-                                    // never changed.
-                                    File.Copy(updateBakFilePath, updateFilePath, true);
+                                    DirectoryInfo dirInfo = new DirectoryInfo(updateTmpFolder);
+                                    // Deletes the updater's temporary folder and everything
+                                    // inside it before the restore.
+                                    dirInfo.Delete(true);
                                 }
-                                catch (Exception ex)
-                                {
-                                    // Failures are only logged. The thread then ends, and the
-                                    // restore is retried only on a later call.
-                                    Logger.Current.Error(ex);
-                                }
+                                // Overwrites the updater with its backup. The backup itself is
+                                // never changed.
+                                File.Copy(updateBakFilePath, updateFilePath, true);
+                            }
+                            catch (Exception ex)
+                            {
+                                // Failures are only logged. The thread then ends, and the
+                                // restore is retried only on a later call.
+                                Logger.Current.Error(ex);
                             }
                         }
                     }
-
-                    return;
                 }
             }));
             prWorkThread.Start();

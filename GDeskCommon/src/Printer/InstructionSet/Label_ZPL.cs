@@ -28,9 +28,9 @@ namespace G.DeskCommon.Printer.InstructionSet
         {
             uint lpNumberOfBytesWritten = 0;
             Kernel32Api.WriteFile(handle, cmdPrinterStatus, (uint)cmdPrinterStatus.Length, ref lpNumberOfBytesWritten, IntPtr.Zero);
-            int nTimeoutLoop = 32, nTimeoutCheck = 3;
-            // The loop limit doubles as the buffer size, so a single read takes at most 32 bytes.
-            byte[] buffer = new byte[nTimeoutLoop];
+            int nBufferSize = 32, nTimeoutCheck = 3;
+            // A single read takes at most 32 bytes.
+            byte[] buffer = new byte[nBufferSize];
             uint nReadBytes = 0;
             while (nTimeoutCheck > 0)
             {
